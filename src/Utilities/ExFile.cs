@@ -43,7 +43,9 @@ namespace Utilities
 					// Locks the bytes present at open time until the stream is disposed.
 					// FileShare.ReadWrite lets others open the file, but their access to that
 					// range fails meanwhile.
-					fs.Lock(0, fs.Length);
+					// Mono locks with a write lock, which a read-only stream cannot take, so the
+					// read is left unlocked there.
+					if (Type.GetType("Mono.Runtime") == null) fs.Lock(0, fs.Length);
 
 					//ファイルをすべて読み取る
 					using (TextReader tr = new StreamReader(fs, encoding))
@@ -88,7 +90,7 @@ namespace Utilities
 				//ファイルをロックする
 				using (FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 				{
-					fs.Lock(0, fs.Length);
+					if (Type.GetType("Mono.Runtime") == null) fs.Lock(0, fs.Length);
 
 					//ファイルをすべて読み取る
 					using (TextReader tr = new StreamReader(fs, encoding))

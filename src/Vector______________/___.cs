@@ -1,5 +1,16 @@
 namespace Vectorダウンロード数グラフ化アプリ
 {
+    #region AbstRecord
+
+    public abstract class AbstRecord
+    {
+        public abstract string GetTextLine(bool flag);
+
+        public abstract string GetHeaderText(bool flag);
+    }
+
+    #endregion
+
     #region RecordA
 
     public class RecordA : AbstRecord
@@ -789,6 +800,29 @@ namespace Vectorダウンロード数グラフ化アプリ
             text += System.Environment.NewLine;
 
             return text;
+        }
+    }
+
+    #endregion
+
+    #region GroupList
+
+    /// <summary>
+    /// 一つのグループに属する項目の RecordListD をまとめ、RecordD の順（日付、種別、作品、ソフト）に並べたもの
+    /// </summary>
+    public class GroupList : RecordC
+    {
+        public GroupList(string group)
+            : base(new RecordClass())
+        {
+            Group = group;
+        }
+
+        public void Add(RecordC rc)
+        {
+            RecordListD.AddRange(rc.RecordListD);
+
+            RecordListD.Sort();
         }
     }
 

@@ -1,0 +1,355 @@
+using System;
+using System.Collections;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+using Utilities;
+using Vectorダウンロード数グラフ化アプリ.Properties;
+
+namespace Vectorダウンロード数グラフ化アプリ
+{
+	/// <summary>
+	/// メインフォーム
+	/// </summary>
+	public class MainForm : Form
+	{
+		#region コントロール
+
+		private IContainer components;
+
+		public SplitContainer splitContainer1;
+		public SplitContainer splitContainer2;
+		public SplitContainer splitContainer3;
+		public SplitContainer splitContainer4;
+
+		public ExComboBox comboBox1;
+		public Button button1;
+		public Button button2;
+		public CheckBox ch_mail;
+		public CheckBox ch_analyse;
+		public CheckBox ch_save;
+		public CheckBox ch_peek;
+		public ExLabel label1;
+
+		public DataGridView dataGridView1;
+		public DataGridView dataGridView2;
+		public DataGridView dataGridView3;
+
+		#endregion
+
+		/// <summary>
+		/// コンストラクタ
+		/// </summary>
+		public MainForm()
+		{
+			InitializeComponent();
+		}
+
+		#region イベント
+
+		/// <summary>
+		/// ロード時：前回のウィンドウの設定を戻す
+		/// </summary>
+		private void MainForm_Load(object sender, EventArgs e)
+		{
+			//旧バージョンの設定を引き継ぐ
+			if (!Settings.Default.IsUpgrade)
+			{
+				Settings.Default.Upgrade();
+				Settings.Default.IsUpgrade = true;
+			}
+
+			if (!Settings.Default.main_loc.Equals(new Point(-1, -1)))
+			{
+				this.Location = Settings.Default.main_loc;
+			}
+			this.Size = Settings.Default.main_size;
+			this.WindowState = Settings.Default.main_win_state;
+
+			this.splitContainer4.SplitterDistance = Settings.Default.sp4_dist;
+			this.splitContainer1.SplitterDistance = Settings.Default.sp1_dist;
+			this.splitContainer3.SplitterDistance = Settings.Default.sp3_dist;
+			this.splitContainer2.SplitterDistance = Settings.Default.sp2_dist;
+
+			this.ch_mail.Checked = Settings.Default.ch_mail;
+			this.ch_analyse.Checked = Settings.Default.ch_analyse;
+			this.ch_save.Checked = Settings.Default.ch_save;
+			this.ch_peek.Checked = Settings.Default.ch_peek;
+		}
+
+		/// <summary>
+		/// クローズ時：ウィンドウの設定を保存する
+		/// </summary>
+		private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
+		{
+			Rectangle bounds = this.WindowState == FormWindowState.Normal ? this.Bounds : this.RestoreBounds;
+
+			Settings.Default.main_loc = bounds.Location;
+			Settings.Default.main_size = bounds.Size;
+			Settings.Default.main_win_state = this.WindowState;
+
+			Settings.Default.sp4_dist = this.splitContainer4.SplitterDistance;
+			Settings.Default.sp1_dist = this.splitContainer1.SplitterDistance;
+			Settings.Default.sp3_dist = this.splitContainer3.SplitterDistance;
+			Settings.Default.sp2_dist = this.splitContainer2.SplitterDistance;
+
+			Settings.Default.ch_mail = this.ch_mail.Checked;
+			Settings.Default.ch_analyse = this.ch_analyse.Checked;
+			Settings.Default.ch_save = this.ch_save.Checked;
+			Settings.Default.ch_peek = this.ch_peek.Checked;
+
+			Settings.Default.Save();
+		}
+
+		#endregion
+
+		#region デザイナ
+
+		/// <summary>
+		/// オブジェクトが破棄される時
+		/// </summary>
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && (components != null))
+			{
+				components.Dispose();
+			}
+
+			base.Dispose(disposing);
+		}
+
+		/// <summary>
+		/// 表の列を作る（0列目はレコード本体で非表示）
+		/// </summary>
+		private static void AddColumns(DataGridView grid, params string[] headers)
+		{
+			DataGridViewTextBoxColumn record = new DataGridViewTextBoxColumn();
+			record.Name = "Record";
+			record.Visible = false;
+			grid.Columns.Add(record);
+
+			foreach (string header in headers)
+			{
+				DataGridViewTextBoxColumn column = new DataGridViewTextBoxColumn();
+				column.Name = header;
+				column.HeaderText = header;
+				column.ReadOnly = true;
+				column.SortMode = DataGridViewColumnSortMode.NotSortable;
+				grid.Columns.Add(column);
+			}
+		}
+
+		/// <summary>
+		/// 表の共通の設定
+		/// </summary>
+		private static void SetGrid(DataGridView grid, string name)
+		{
+			grid.Name = name;
+			grid.Dock = DockStyle.Fill;
+			grid.AllowUserToAddRows = false;
+			grid.AllowUserToDeleteRows = false;
+			grid.RowHeadersVisible = false;
+			grid.MultiSelect = false;
+			grid.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
+			grid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.DisplayedCells;
+			grid.ShowCellToolTips = true;
+		}
+
+		/// <summary>
+		/// Initialize the component
+		/// </summary>
+		private void InitializeComponent()
+		{
+			this.components = new Container();
+			this.splitContainer1 = new SplitContainer();
+			this.splitContainer2 = new SplitContainer();
+			this.splitContainer3 = new SplitContainer();
+			this.splitContainer4 = new SplitContainer();
+			this.comboBox1 = new ExComboBox();
+			this.button1 = new Button();
+			this.button2 = new Button();
+			this.ch_mail = new CheckBox();
+			this.ch_analyse = new CheckBox();
+			this.ch_save = new CheckBox();
+			this.ch_peek = new CheckBox();
+			this.label1 = new ExLabel();
+			this.dataGridView1 = new DataGridView();
+			this.dataGridView2 = new DataGridView();
+			this.dataGridView3 = new DataGridView();
+			this.splitContainer4.Panel1.SuspendLayout();
+			this.splitContainer4.Panel2.SuspendLayout();
+			this.splitContainer4.SuspendLayout();
+			this.splitContainer1.Panel1.SuspendLayout();
+			this.splitContainer1.Panel2.SuspendLayout();
+			this.splitContainer1.SuspendLayout();
+			this.splitContainer3.Panel1.SuspendLayout();
+			this.splitContainer3.Panel2.SuspendLayout();
+			this.splitContainer3.SuspendLayout();
+			this.splitContainer2.Panel1.SuspendLayout();
+			this.splitContainer2.SuspendLayout();
+			((ISupportInitialize)this.dataGridView1).BeginInit();
+			((ISupportInitialize)this.dataGridView2).BeginInit();
+			((ISupportInitialize)this.dataGridView3).BeginInit();
+			this.SuspendLayout();
+
+			//
+			//comboBox1 : 作者
+			//
+			this.comboBox1.DropDownStyle = ComboBoxStyle.DropDownList;
+			this.comboBox1.Location = new Point(3, 4);
+			this.comboBox1.Name = "comboBox1";
+			this.comboBox1.Size = new Size(200, 20);
+			this.comboBox1.TabIndex = 0;
+
+			//
+			//button1 : 更新
+			//
+			this.button1.Location = new Point(209, 3);
+			this.button1.Name = "button1";
+			this.button1.Size = new Size(75, 22);
+			this.button1.TabIndex = 1;
+			this.button1.Text = "更新";
+			this.button1.UseVisualStyleBackColor = true;
+
+			//
+			//button2 : メール設定
+			//
+			this.button2.Location = new Point(290, 3);
+			this.button2.Name = "button2";
+			this.button2.Size = new Size(85, 22);
+			this.button2.TabIndex = 2;
+			this.button2.Text = "メール設定";
+			this.button2.UseVisualStyleBackColor = true;
+
+			//
+			//ch_mail / ch_analyse / ch_save / ch_peek
+			//
+			this.ch_mail.AutoSize = true;
+			this.ch_mail.Location = new Point(385, 6);
+			this.ch_mail.Name = "ch_mail";
+			this.ch_mail.TabIndex = 3;
+			this.ch_mail.Text = "メール受信";
+			this.ch_analyse.AutoSize = true;
+			this.ch_analyse.Location = new Point(475, 6);
+			this.ch_analyse.Name = "ch_analyse";
+			this.ch_analyse.TabIndex = 4;
+			this.ch_analyse.Text = "解析";
+			this.ch_save.AutoSize = true;
+			this.ch_save.Location = new Point(530, 6);
+			this.ch_save.Name = "ch_save";
+			this.ch_save.TabIndex = 5;
+			this.ch_save.Text = "保存";
+			this.ch_peek.AutoSize = true;
+			this.ch_peek.Location = new Point(585, 6);
+			this.ch_peek.Name = "ch_peek";
+			this.ch_peek.TabIndex = 6;
+			this.ch_peek.Text = "既読にしない";
+
+			//
+			//label1 : 作者の合計
+			//
+			this.label1.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+			this.label1.Location = new Point(690, 8);
+			this.label1.Name = "label1";
+			this.label1.Size = new Size(290, 12);
+			this.label1.TabIndex = 7;
+
+			//
+			//dataGridView1 : ソフト (RecordB)
+			//
+			SetGrid(this.dataGridView1, "dataGridView1");
+			AddColumns(this.dataGridView1, "ID", "Title");
+
+			//
+			//dataGridView2 : 作品 (RecordC)、Group列は編集できる
+			//
+			SetGrid(this.dataGridView2, "dataGridView2");
+			AddColumns(this.dataGridView2, "Group", "ID", "Title", "Start", "End", "Download");
+			this.dataGridView2.Columns["Group"].ReadOnly = false;
+
+			//
+			//dataGridView3 : データ (RecordD)
+			//
+			SetGrid(this.dataGridView3, "dataGridView3");
+			AddColumns(this.dataGridView3, "Group", "ID", "Date", "Type", "Title", "Download", "Subtotal", "Total", "Rate", "Rate2");
+
+			//
+			//splitContainer2 : 左にデータ、右にグラフ
+			//
+			this.splitContainer2.Dock = DockStyle.Fill;
+			this.splitContainer2.Name = "splitContainer2";
+			this.splitContainer2.Orientation = Orientation.Vertical;
+			this.splitContainer2.Panel1.Controls.Add(this.dataGridView3);
+			this.splitContainer2.TabIndex = 0;
+
+			//
+			//splitContainer3 : 上に作品、下に splitContainer2
+			//
+			this.splitContainer3.Dock = DockStyle.Fill;
+			this.splitContainer3.Name = "splitContainer3";
+			this.splitContainer3.Orientation = Orientation.Horizontal;
+			this.splitContainer3.Panel1.Controls.Add(this.dataGridView2);
+			this.splitContainer3.Panel2.Controls.Add(this.splitContainer2);
+			this.splitContainer3.TabIndex = 0;
+
+			//
+			//splitContainer1 : 左にソフト、右に splitContainer3
+			//
+			this.splitContainer1.Dock = DockStyle.Fill;
+			this.splitContainer1.Name = "splitContainer1";
+			this.splitContainer1.Orientation = Orientation.Vertical;
+			this.splitContainer1.Panel1.Controls.Add(this.dataGridView1);
+			this.splitContainer1.Panel2.Controls.Add(this.splitContainer3);
+			this.splitContainer1.TabIndex = 0;
+
+			//
+			//splitContainer4 : 上にツール行（固定）、下に splitContainer1
+			//
+			this.splitContainer4.Dock = DockStyle.Fill;
+			this.splitContainer4.FixedPanel = FixedPanel.Panel1;
+			this.splitContainer4.Name = "splitContainer4";
+			this.splitContainer4.Orientation = Orientation.Horizontal;
+			this.splitContainer4.Panel1.Controls.Add(this.comboBox1);
+			this.splitContainer4.Panel1.Controls.Add(this.button1);
+			this.splitContainer4.Panel1.Controls.Add(this.button2);
+			this.splitContainer4.Panel1.Controls.Add(this.ch_mail);
+			this.splitContainer4.Panel1.Controls.Add(this.ch_analyse);
+			this.splitContainer4.Panel1.Controls.Add(this.ch_save);
+			this.splitContainer4.Panel1.Controls.Add(this.ch_peek);
+			this.splitContainer4.Panel1.Controls.Add(this.label1);
+			this.splitContainer4.Panel2.Controls.Add(this.splitContainer1);
+			this.splitContainer4.TabIndex = 0;
+
+			//
+			//MainForm
+			//
+			this.AutoScaleDimensions = new SizeF(6.0f, 12.0f);
+			this.AutoScaleMode = AutoScaleMode.Font;
+			this.ClientSize = new Size(984, 462);
+			this.Controls.Add(this.splitContainer4);
+			this.Name = "MainForm";
+			this.Text = "Vectorダウンロード数グラフ化アプリ";
+			this.Load += new EventHandler(this.MainForm_Load);
+			this.FormClosing += new FormClosingEventHandler(this.MainForm_FormClosing);
+
+			this.splitContainer4.Panel1.ResumeLayout(false);
+			this.splitContainer4.Panel1.PerformLayout();
+			this.splitContainer4.Panel2.ResumeLayout(false);
+			this.splitContainer4.ResumeLayout(false);
+			this.splitContainer1.Panel1.ResumeLayout(false);
+			this.splitContainer1.Panel2.ResumeLayout(false);
+			this.splitContainer1.ResumeLayout(false);
+			this.splitContainer3.Panel1.ResumeLayout(false);
+			this.splitContainer3.Panel2.ResumeLayout(false);
+			this.splitContainer3.ResumeLayout(false);
+			this.splitContainer2.Panel1.ResumeLayout(false);
+			this.splitContainer2.ResumeLayout(false);
+			((ISupportInitialize)this.dataGridView1).EndInit();
+			((ISupportInitialize)this.dataGridView2).EndInit();
+			((ISupportInitialize)this.dataGridView3).EndInit();
+			this.ResumeLayout(false);
+		}
+
+		#endregion
+	}
+}
