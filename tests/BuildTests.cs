@@ -14,7 +14,7 @@ namespace Vectorダウンロード数グラフ化アプリ.Tests
 	/// </summary>
 	public class BuildTests
 	{
-		public static RecordClass Rec(string id1, string date, int dl)
+		internal static RecordClass Rec(string id1, string date, int dl)
 		{
 			return new RecordClass(string.Join("\t", "作者", "A123", date, date, id1, "SF1", "", dl.ToString(), "2", "ソフト" + id1, "f.zip", "概要", "http://example/SF1.html"));
 		}
@@ -87,7 +87,7 @@ namespace Vectorダウンロード数グラフ化アプリ.Tests
 			Assert.Equal("R&-D &MKIwpA-", read._Name);
 		}
 
-		public static MailClass Mail(string from, string subject)
+		internal static MailClass Mail(string from, string subject)
 		{
 			string encoded = "=?ISO-2022-JP?B?" + Convert.ToBase64String(Encoding.GetEncoding("ISO-2022-JP").GetBytes(subject)) + "?=";
 			return new MailClass("From: " + from + "\r\nSubject: " + encoded + "\r\nDate: Tue, 1 Dec 2026 10:00:00 +0900\r\n\r\n");
@@ -128,8 +128,8 @@ namespace Vectorダウンロード数グラフ化アプリ.Tests
 		[Fact]
 		public void WindowKeepsSplitterAndCheckBoxAcrossRestart()
 		{
-			MainForm form = new MainForm();
-			form.Show();
+			ViewTests.Prepare(null);
+			MainForm form = ViewTests.Start(false, false);
 			int distance = form.splitContainer1.SplitterDistance + 60;
 			bool save = !form.ch_save.Checked;
 			form.splitContainer1.SplitterDistance = distance;

@@ -2,8 +2,11 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
+using System.IO;
+using System.Text;
 using System.Windows.Forms;
 using Utilities;
+using Utilities.Mail;
 using Vectorダウンロード数グラフ化アプリ.Properties;
 
 namespace Vectorダウンロード数グラフ化アプリ
@@ -34,6 +37,42 @@ namespace Vectorダウンロード数グラフ化アプリ
 		public DataGridView dataGridView1;
 		public DataGridView dataGridView2;
 		public DataGridView dataGridView3;
+
+		#endregion
+
+		#region データ
+
+		/// <summary>
+		/// 受信したメールから作ったレコード（RecordClass、日付順）
+		/// </summary>
+		public ArrayList records = new ArrayList();
+
+		/// <summary>
+		/// 解析結果（RecordA）
+		/// </summary>
+		public ArrayList authors = new ArrayList();
+
+		/// <summary>
+		/// メールの設定（ProfileClass）
+		/// </summary>
+		public ArrayList profiles = new ArrayList();
+
+		/// <summary>
+		/// メールの振り分け規則（FilterClass）
+		/// </summary>
+		public ArrayList filters = new ArrayList();
+
+		public ConfigClass config = new ConfigClass();
+
+		/// <summary>
+		/// 表を作り直している間は選択のイベントを無視する
+		/// </summary>
+		private bool filling = false;
+
+		public static string GetPath(string file)
+		{
+			return Path.Combine(Application.StartupPath, file);
+		}
 
 		#endregion
 
@@ -75,6 +114,108 @@ namespace Vectorダウンロード数グラフ化アプリ
 			this.ch_analyse.Checked = Settings.Default.ch_analyse;
 			this.ch_save.Checked = Settings.Default.ch_save;
 			this.ch_peek.Checked = Settings.Default.ch_peek;
+
+			//設定・振り分け規則・レコードを読み込む
+			this.config = ConfigClass.ReadConfig(GetPath("config.txt"));
+			this.filters = FilterClass.ReadFilters(GetPath("filter.txt"));
+			this.records = RecordClass.ReadRecords(GetPath("record.txt"));
+			this.records.Sort();
+			ShowError();
+
+			//メールの設定を読み込み、終わったら更新する
+			ProfileClass.Worker.DoWork += ProfileClass.Worker_DoWork;
+			ProfileClass.Worker.RunWorkerCompleted += ProfileWorker_RunWorkerCompleted;
+			ProfileClass.Worker.RunWorkerAsync(null);
+		}
+
+		/// <summary>
+		/// メールの設定の読み込み（書き込みの時は Result が null）が終わった時
+		/// </summary>
+		private void ProfileWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+		{
+			if (e.Error != null) Program.Error = e.Error;
+
+			if (e.Result is ArrayList)
+			{
+				this.profiles = ExcludeClass.ReadExcludes(GetPath("exclude.txt"), (ArrayList)e.Result);
+				ShowError();
+
+				RunUpdate();
+			}
+			ShowError();
+		}
+
+		/// <summary>
+		/// 更新ボタン押下時
+		/// </summary>
+		private void button1_Click(object sender, EventArgs e)
+		{
+			RunUpdate();
+		}
+
+		/// <summary>
+		/// 作者を選んだ時：ソフトの表と合計を表示する
+		/// </summary>
+		private void comboBox1_SelectedIndexChanged(object sender, EventArgs e)
+		{
+			RecordA ra = this.comboBox1.SelectedItem as RecordA;
+			if (ra == null) return;
+
+			this.label1.Text = string.Format("Download: {0:#,0}   Days: {1:#,0}   Rate: {2:#,0.00}", ra.Download, ra.Days, ra.Rate);
+
+			this.filling = true;
+			FillGrid(this.dataGridView1, ra.RecordListB);
+			this.dataGridView2.Rows.Clear();
+			this.dataGridView3.Rows.Clear();
+			this.filling = false;
+
+			dataGridView1_SelectionChanged(sender, e);
+		}
+
+		/// <summary>
+		/// ソフトを選んだ時：作品の表、全体のデータ、グラフを表示する
+		/// </summary>
+		private void dataGridView1_SelectionChanged(object sender, EventArgs e)
+		{
+			RecordB rb = GetSelected(this.dataGridView1) as RecordB;
+			if (this.filling || rb == null) return;
+
+			this.filling = true;
+			FillGrid(this.dataGridView2, rb.RecordListC);
+			this.dataGridView2.ClearSelection();
+			FillGrid(this.dataGridView3, rb.SortedList);
+			this.filling = false;
+		}
+
+		/// <summary>
+		/// 作品を選んだ時：その作品のデータを表示する
+		/// </summary>
+		private void dataGridView2_SelectionChanged(object sender, EventArgs e)
+		{
+			RecordC rc = GetSelected(this.dataGridView2) as RecordC;
+			if (this.filling || rc == null) return;
+
+			this.filling = true;
+			FillGrid(this.dataGridView3, rc.RecordListD);
+			this.filling = false;
+		}
+
+		/// <summary>
+		/// 作品のグループを編集した時：設定に保存して解析し直す
+		/// </summary>
+		private void dataGridView2_CellEndEdit(object sender, DataGridViewCellEventArgs e)
+		{
+			DataGridViewRow row = this.dataGridView2.Rows[e.RowIndex];
+			RecordC rc = row.Cells[0].Value as RecordC;
+			string group = Convert.ToString(row.Cells["Group"].Value).Trim();
+			if (rc == null || group.Equals(rc.Group)) return;
+
+			this.config.SetGroupData(rc.ID, group);
+			ConfigClass.WriteConfig(GetPath("config.txt"), this.config);
+			ShowError();
+
+			//編集の終了中に表を作り直さないよう、後で解析する
+			this.BeginInvoke(new MethodInvoker(Analyse));
 		}
 
 		/// <summary>
@@ -99,6 +240,153 @@ namespace Vectorダウンロード数グラフ化アプリ
 			Settings.Default.ch_peek = this.ch_peek.Checked;
 
 			Settings.Default.Save();
+
+			ProfileClass.Worker.DoWork -= ProfileClass.Worker_DoWork;
+			ProfileClass.Worker.RunWorkerCompleted -= ProfileWorker_RunWorkerCompleted;
+		}
+
+		#endregion
+
+		#region 処理
+
+		/// <summary>
+		/// 「更新」：メール受信、解析、保存の順に、チェックされたものを行う
+		/// </summary>
+		public void RunUpdate()
+		{
+			if (this.ch_analyse.Checked) Analyse();
+			if (this.ch_save.Checked) WriteAnalysis(GetPath("analysis.txt"));
+			ShowError();
+		}
+
+		/// <summary>
+		/// 「解析」：レコードから作者・ソフト・作品・データの木を作り、作者の一覧を作り直す
+		/// </summary>
+		public void Analyse()
+		{
+			RecordA prev_a = this.comboBox1.SelectedItem as RecordA;
+			RecordB prev_b = GetSelected(this.dataGridView1) as RecordB;
+
+			this.authors = RecordA.GetRecordListA(this.records);
+			foreach (RecordA ra in this.authors)
+			{
+				ra.RecordListB = ra.GetRecordListB(this.records);
+				foreach (RecordB rb in ra.RecordListB)
+				{
+					rb.RecordListC = rb.GetRecordListC(this.records, this.config);
+					foreach (RecordC rc in rb.RecordListC)
+					{
+						rc.RecordListD = rc.GetRecordListD(this.records);
+					}
+					rb.SetTotalDownlod();
+					rb.RemoveRecord();
+				}
+				ra.GetTotal();
+			}
+
+			//前に選んでいた作者とソフトを選び直す
+			this.comboBox1.Items.Clear();
+			this.comboBox1.Items.AddRange(this.authors.ToArray());
+			int index = 0;
+			for (int i = 0; prev_a != null && i < this.authors.Count; i++)
+			{
+				if (this.authors[i].Equals(prev_a)) index = i;
+			}
+			if (this.authors.Count != 0)
+			{
+				this.comboBox1.SelectedIndex = -1;
+				this.comboBox1.SelectedIndex = index;
+			}
+			else
+			{
+				this.label1.Text = string.Empty;
+				this.dataGridView1.Rows.Clear();
+				this.dataGridView2.Rows.Clear();
+				this.dataGridView3.Rows.Clear();
+			}
+
+			foreach (DataGridViewRow row in this.dataGridView1.Rows)
+			{
+				if (prev_b != null && row.Cells[0].Value.Equals(prev_b)) this.dataGridView1.CurrentCell = row.Cells[1];
+			}
+		}
+
+		/// <summary>
+		/// 「保存」：作者・ソフト・作品・データの順に、見出しと全レコードを書き出す
+		/// </summary>
+		public int WriteAnalysis(string file)
+		{
+			try
+			{
+				StringBuilder text = new StringBuilder();
+				text.AppendLine("# このファイルは「Vectorダウンロード数グラフ化アプリ」によって作成されました。解析結果が記載されています。");
+				text.AppendLine("#");
+				text.AppendLine();
+
+				ArrayList[] levels = new ArrayList[] { this.authors, new ArrayList(), new ArrayList(), new ArrayList() };
+				foreach (RecordA ra in this.authors)
+				{
+					levels[1].AddRange(ra.RecordListB);
+					foreach (RecordB rb in ra.RecordListB)
+					{
+						levels[2].AddRange(rb.RecordListC);
+						foreach (RecordC rc in rb.RecordListC) levels[3].AddRange(rc.RecordListD);
+					}
+				}
+
+				foreach (ArrayList level in levels)
+				{
+					if (level.Count == 0) continue;
+					text.Append(((AbstRecord)level[0]).GetHeaderText(true));
+					foreach (AbstRecord record in level) text.Append(record.GetTextLine(true));
+					text.AppendLine();
+				}
+
+				ExFile.WriteAllText(file, text.ToString(), Encoding.GetEncoding("Shift-JIS"));
+				return levels[3].Count;
+			}
+			catch (Exception ex)
+			{
+				Program.Error = ex;
+				return -1;
+			}
+		}
+
+		/// <summary>
+		/// Program.Error があれば表示して消す
+		/// </summary>
+		public void ShowError()
+		{
+			if (Program.Error == null) return;
+
+			Exception ex = Program.Error;
+			Program.Error = null;
+			MessageBox.Show(this, ex.Message, Program.Title.PadRight(Program.MsgPad), MessageBoxButtons.OK, MessageBoxIcon.Error);
+		}
+
+		/// <summary>
+		/// 表を作り直す：0列目にレコード、行のツールチップはレコードの GetToolTipText()
+		/// </summary>
+		private static void FillGrid(DataGridView grid, ArrayList list)
+		{
+			grid.Rows.Clear();
+			foreach (object record in list)
+			{
+				object[] objects;
+				string tip;
+				if (record is RecordB) { objects = ((RecordB)record).GetObjects(); tip = ((RecordB)record).GetToolTipText(); }
+				else if (record is RecordC) { objects = ((RecordC)record).GetObjects(); tip = ((RecordC)record).GetToolTipText(); }
+				else { objects = ((RecordD)record).GetObjects(); tip = ((RecordD)record).GetToolTipText(); }
+
+				DataGridViewRow row = grid.Rows[grid.Rows.Add(objects)];
+				foreach (DataGridViewCell cell in row.Cells) cell.ToolTipText = tip;
+			}
+			grid.AutoResizeColumns();
+		}
+
+		private static object GetSelected(DataGridView grid)
+		{
+			return grid.SelectedRows.Count == 0 ? null : grid.SelectedRows[0].Cells[0].Value;
 		}
 
 		#endregion
@@ -151,7 +439,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 			grid.RowHeadersVisible = false;
 			grid.MultiSelect = false;
 			grid.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
-			grid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.DisplayedCells;
+			grid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
 			grid.ShowCellToolTips = true;
 		}
 
@@ -272,6 +560,16 @@ namespace Vectorダウンロード数グラフ化アプリ
 			//
 			SetGrid(this.dataGridView3, "dataGridView3");
 			AddColumns(this.dataGridView3, "Group", "ID", "Date", "Type", "Title", "Download", "Subtotal", "Total", "Rate", "Rate2");
+			this.dataGridView2.Columns["Start"].DefaultCellStyle.Format = "d";
+			this.dataGridView2.Columns["End"].DefaultCellStyle.Format = "d";
+			this.dataGridView3.Columns["Date"].DefaultCellStyle.Format = "d";
+			this.dataGridView3.Columns["Rate"].DefaultCellStyle.Format = "#,0.00";
+			this.dataGridView3.Columns["Rate2"].DefaultCellStyle.Format = "#,0.00";
+			this.comboBox1.SelectedIndexChanged += new EventHandler(this.comboBox1_SelectedIndexChanged);
+			this.button1.Click += new EventHandler(this.button1_Click);
+			this.dataGridView1.SelectionChanged += new EventHandler(this.dataGridView1_SelectionChanged);
+			this.dataGridView2.SelectionChanged += new EventHandler(this.dataGridView2_SelectionChanged);
+			this.dataGridView2.CellEndEdit += new DataGridViewCellEventHandler(this.dataGridView2_CellEndEdit);
 
 			//
 			//splitContainer2 : 左にデータ、右にグラフ
