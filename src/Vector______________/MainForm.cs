@@ -6,6 +6,7 @@ using System.IO;
 using System.Text;
 using System.Windows.Forms;
 using Utilities;
+using Utilities.GraphForm;
 using Utilities.Mail;
 using Vectorダウンロード数グラフ化アプリ.Properties;
 
@@ -37,6 +38,8 @@ namespace Vectorダウンロード数グラフ化アプリ
 		public DataGridView dataGridView1;
 		public DataGridView dataGridView2;
 		public DataGridView dataGridView3;
+
+		public GraphControl graphControl1;
 
 		#endregion
 
@@ -185,6 +188,49 @@ namespace Vectorダウンロード数グラフ化アプリ
 			this.dataGridView2.ClearSelection();
 			FillGrid(this.dataGridView3, rb.SortedList);
 			this.filling = false;
+
+			this.graphControl1.SetDataList(GetGraphData(rb));
+		}
+
+		/// <summary>
+		/// グラフの系列を作る：合計、グループごと、作品ごと、ランキング（ranking\ソフト番号.txt があれば）
+		/// </summary>
+		public ArrayList GetGraphData(RecordB rb)
+		{
+			ArrayList list = new ArrayList();
+			list.Add(new DataClass2(rb.SortedList, 2, GetConfigData(rb, "Total")));
+			foreach (ArrayList group in rb.GetListArray())
+			{
+				string name = ((RecordD)group[0]).Group;
+				list.Add(new DataClass2(group, 3, GetConfigData(rb, string.Format("Group [{0}]", string.IsNullOrEmpty(name) ? "-" : name))));
+			}
+			foreach (RecordC rc in rb.RecordListC)
+			{
+				list.Add(new DataClass2(rc.RecordListD, 4, GetConfigData(rb, rc.ID)));
+			}
+			string file = Path.Combine(GetPath("ranking"), rb.ID2 + ".txt");
+			if (File.Exists(file))
+			{
+				list.Add(new DataClass1(RankingClass.GetRankingList(file), GetConfigData(rb, "Ranking")));
+			}
+			return list;
+		}
+
+		/// <summary>
+		/// 系列の設定：キーはソフト番号と系列の名前（DataClass.ToString() と同じ）
+		/// </summary>
+		private ConfigData GetConfigData(RecordB rb, string name)
+		{
+			return this.config.GetConfigData(rb.ID2 + " " + name);
+		}
+
+		/// <summary>
+		/// グラフの系列の表示を切り替えた時：設定を保存する
+		/// </summary>
+		private void graphControl1_ConfigChanged(object sender, EventArgs e)
+		{
+			ConfigClass.WriteConfig(GetPath("config.txt"), this.config);
+			ShowError();
 		}
 
 		/// <summary>
@@ -303,6 +349,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 				this.dataGridView1.Rows.Clear();
 				this.dataGridView2.Rows.Clear();
 				this.dataGridView3.Rows.Clear();
+				this.graphControl1.SetDataList(new ArrayList());
 			}
 
 			foreach (DataGridViewRow row in this.dataGridView1.Rows)
@@ -464,6 +511,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 			this.dataGridView1 = new DataGridView();
 			this.dataGridView2 = new DataGridView();
 			this.dataGridView3 = new DataGridView();
+			this.graphControl1 = new GraphControl();
 			this.splitContainer4.Panel1.SuspendLayout();
 			this.splitContainer4.Panel2.SuspendLayout();
 			this.splitContainer4.SuspendLayout();
@@ -474,6 +522,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 			this.splitContainer3.Panel2.SuspendLayout();
 			this.splitContainer3.SuspendLayout();
 			this.splitContainer2.Panel1.SuspendLayout();
+			this.splitContainer2.Panel2.SuspendLayout();
 			this.splitContainer2.SuspendLayout();
 			((ISupportInitialize)this.dataGridView1).BeginInit();
 			((ISupportInitialize)this.dataGridView2).BeginInit();
@@ -572,12 +621,20 @@ namespace Vectorダウンロード数グラフ化アプリ
 			this.dataGridView2.CellEndEdit += new DataGridViewCellEventHandler(this.dataGridView2_CellEndEdit);
 
 			//
+			//graphControl1 : グラフ
+			//
+			this.graphControl1.Dock = DockStyle.Fill;
+			this.graphControl1.Name = "graphControl1";
+			this.graphControl1.ConfigChanged += new EventHandler(this.graphControl1_ConfigChanged);
+
+			//
 			//splitContainer2 : 左にデータ、右にグラフ
 			//
 			this.splitContainer2.Dock = DockStyle.Fill;
 			this.splitContainer2.Name = "splitContainer2";
 			this.splitContainer2.Orientation = Orientation.Vertical;
 			this.splitContainer2.Panel1.Controls.Add(this.dataGridView3);
+			this.splitContainer2.Panel2.Controls.Add(this.graphControl1);
 			this.splitContainer2.TabIndex = 0;
 
 			//
@@ -641,6 +698,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 			this.splitContainer3.Panel2.ResumeLayout(false);
 			this.splitContainer3.ResumeLayout(false);
 			this.splitContainer2.Panel1.ResumeLayout(false);
+			this.splitContainer2.Panel2.ResumeLayout(false);
 			this.splitContainer2.ResumeLayout(false);
 			((ISupportInitialize)this.dataGridView1).EndInit();
 			((ISupportInitialize)this.dataGridView2).EndInit();
