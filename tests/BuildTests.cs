@@ -131,6 +131,7 @@ namespace Vectorダウンロード数グラフ化アプリ.Tests
 			ViewTests.Prepare(null);
 			MainForm form = ViewTests.Start(false, false);
 			int distance = form.splitContainer1.SplitterDistance + 60;
+			Assert.Equal(200, form.splitContainer1.SplitterDistance);
 			bool save = !form.ch_save.Checked;
 			form.splitContainer1.SplitterDistance = distance;
 			form.ch_save.Checked = save;

@@ -30,12 +30,30 @@ namespace Vectorダウンロード数グラフ化アプリ.Tests
 		/// <summary>
 		/// ウィンドウを開き、起動時の「更新」が終わるまで待つ
 		/// </summary>
+		internal static string ExFormError;
+
 		internal static MainForm Start(bool mail, bool save)
 		{
+			Properties.Settings.Default.Reset();
+			Properties.Settings.Default.IsUpgrade = true;
 			Properties.Settings.Default.ch_mail = mail;
 			Properties.Settings.Default.ch_analyse = true;
 			Properties.Settings.Default.ch_save = save;
+			// 前のテストが失敗して開いたままのウィンドウを閉じる
+			foreach (Form open in Application.OpenForms.Cast<Form>().ToArray()) open.Close();
 			MainForm form = new MainForm();
+
+			// 受信の誤りで ExForm が開いたままにならないよう、閉じて誤りを残す
+			ExFormError = null;
+			Timer timer = new Timer { Interval = 200 };
+			timer.Tick += delegate
+			{
+				Utilities.ExForm ex = Utilities.ExForm.Instance as Utilities.ExForm;
+				if (ex != null && ex.button.Text == "閉じる") { ExFormError = ex.label.Text; ex.Close(); }
+			};
+			timer.Start();
+			form.FormClosed += delegate { timer.Dispose(); };
+
 			form.Show();
 			WaitFor(() => !Utilities.Mail.ProfileClass.Worker.IsBusy);
 			return form;

@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using Utilities;
 using Utilities.GraphForm;
 using Utilities.Mail;
+using Utilities.Mail.Receive;
 using Vectorダウンロード数グラフ化アプリ.Properties;
 
 namespace Vectorダウンロード数グラフ化アプリ
@@ -300,8 +301,54 @@ namespace Vectorダウンロード数グラフ化アプリ
 		/// </summary>
 		public void RunUpdate()
 		{
+			if (this.ch_mail.Checked) Receive();
 			if (this.ch_analyse.Checked) Analyse();
 			if (this.ch_save.Checked) WriteAnalysis(GetPath("analysis.txt"));
+			ShowError();
+		}
+
+		/// <summary>
+		/// 「メール受信」：設定ごとに順にメールを受信してレコードに加え、
+		/// record.txt、profile.txt（UIDL など）、exclude.txt に書き戻す
+		/// </summary>
+		public void Receive()
+		{
+			foreach (ProfileClass profile in this.profiles)
+			{
+				ReceiveMail rm = ReceiveMail.GetMailClass(profile, this);
+				if (rm is IMAPClass) ((IMAPClass)rm).Peek = this.ch_peek.Checked;
+
+				ExForm form = new ExForm("メールの受信", delegate { rm.WorkerCancelAsync(); });
+				rm.MainWorker.ProgressChanged += delegate (object sender, ProgressChangedEventArgs e)
+				{
+					form.label.Text = (string)e.UserState;
+					form.progressBar.Style = e.ProgressPercentage < 0 ? ProgressBarStyle.Marquee : ProgressBarStyle.Blocks;
+					if (e.ProgressPercentage >= 0) form.progressBar.Value = e.ProgressPercentage;
+				};
+				rm.MainWorker.RunWorkerCompleted += delegate (object sender, RunWorkerCompletedEventArgs e)
+				{
+					//中止しても受信済みのメールは残す
+					ArrayList mails = (e.Cancelled || e.Error != null) ? null : e.Result as ArrayList;
+					if (mails != null)
+					{
+						mails.Sort();
+						foreach (MailClass mail in mails) this.records.AddRange(RecordClass.GetRecords(mail));
+					}
+
+					if (e.Error != null || rm.Error != null)
+						form.SetError(e.Error != null ? e.Error : rm.Error);
+					else
+						form.Close();
+				};
+				rm.MainWorker.RunWorkerAsync(new ReceiveMail.WorkerDelegate(delegate (MailClass mail) { return FilterClass.GetFlag(this.filters, mail); }));
+				form.ShowDialog(this);
+			}
+
+			this.records.Sort();
+			RecordClass.WriteRecords(GetPath("record.txt"), this.records);
+			while (ProfileClass.Worker.IsBusy) Application.DoEvents();
+			ProfileClass.Worker.RunWorkerAsync(this.profiles);
+			ExcludeClass.WriteExcludes(GetPath("exclude.txt"), this.profiles);
 			ShowError();
 		}
 

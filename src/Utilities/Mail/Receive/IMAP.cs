@@ -35,10 +35,10 @@ namespace Utilities.Mail.Receive
         public bool Peek;
 
         /// <summary>
-        /// Ends reading once the final line is "TAGN OK ... completed" or "successfully". A server
-        /// using other OK wording is read until the socket times out.
+        /// Ends reading once the final line is the tagged OK line, whatever its words (Dovecot ends
+        /// it "... completed (0.001 + 0.000 secs).").
         /// </summary>
-        private Regex regex = new Regex(@".*\r\nTAGN\sOK\s.+\s([C|c]ompleted|[S|s]uccessfully|[C|c]ompleted.)\r$");
+        private Regex regex = new Regex(@".*\r\nTAGN\sOK\s.+\r$");
 
         #endregion
 
@@ -566,7 +566,7 @@ namespace Utilities.Mail.Receive
                 stm.Flush();
             }
 
-            this.regex = new Regex(@".*\r\nTAGN\sOK\s.+\s([C|c]ompleted|[S|s]uccessfully|[C|c]ompleted.)\r$");
+            this.regex = new Regex(@".*\r\nTAGN\sOK\s.+\r$");
             string rsp = "";
             byte[] resbyte = new byte[0];
             do
@@ -722,9 +722,8 @@ namespace Utilities.Mail.Receive
         {
             string[] array = text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
             ArrayList list = new ArrayList();
-            // Skips the last two lines, which are taken as the tagged OK and a final non-LIST
-            // line.
-            for (int i = 0; i < array.Length - 2; i++)
+            // Skips the last line, the tagged OK.
+            for (int i = 0; i < array.Length - 1; i++)
             {
                 list.Add(GetMailBox1(array[i]));
             }
