@@ -48,17 +48,21 @@ namespace Vectorダウンロード数グラフ化アプリ.Tests
 		}
 
 		[Fact]
-		public void HiddenSeriesStaysHiddenAfterRestart()
+		public void HiddenSeriesAndColoursStayAfterRestart()
 		{
 			MainForm form = ViewTests.Start(false, false);
-			DataClass group = (DataClass)form.graphControl1.DataList[2];
-			group.CheckBox.Checked = false;
+			int[] colors = form.graphControl1.DataList.Cast<DataClass>().Select(d => d.CheckBox.ForeColor.ToArgb()).ToArray();
+			form.Close();
+
+			form = ViewTests.Start(false, false);
+			Assert.Equal(colors, form.graphControl1.DataList.Cast<DataClass>().Select(d => d.CheckBox.ForeColor.ToArgb()).ToArray());
+			((DataClass)form.graphControl1.DataList[2]).CheckBox.Checked = false;
 			form.Close();
 
 			Assert.False(ConfigClass.ReadConfig(MainForm.GetPath("config.txt")).GetConfigData("SF1 Group [G2]").Visible);
-			MainForm form2 = ViewTests.Start(false, false);
-			Assert.Equal(new[] { true, true, false, true, true, true }, form2.graphControl1.DataList.Cast<DataClass>().Select(d => d.CheckBox.Checked).ToArray());
-			form2.Close();
+			form = ViewTests.Start(false, false);
+			Assert.Equal(new[] { true, true, false, true, true, true }, form.graphControl1.DataList.Cast<DataClass>().Select(d => d.CheckBox.Checked).ToArray());
+			form.Close();
 		}
 	}
 }

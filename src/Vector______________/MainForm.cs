@@ -288,6 +288,9 @@ namespace Vectorダウンロード数グラフ化アプリ
 
 			Settings.Default.Save();
 
+			//グラフの系列の色を残す
+			ConfigClass.WriteConfig(GetPath("config.txt"), this.config);
+
 			ProfileClass.Worker.DoWork -= ProfileClass.Worker_DoWork;
 			ProfileClass.Worker.RunWorkerCompleted -= ProfileWorker_RunWorkerCompleted;
 		}
