@@ -52,7 +52,7 @@ namespace Vectorダウンロード数グラフ化アプリ.Tests
 			ViewTests.Prepare(null);
 			ProfileClass.WriteProfiles(MainForm.GetPath("profile.txt"), new ArrayList { Account(protocol, account) });
 			MainForm form = ViewTests.Start(true, false);
-			Assert.Null(ViewTests.ExFormError);
+			Assert.Null(ViewTests.ExFormText);
 
 			Assert.Equal(new[] { "[月末] <LIB001> (2026:11:30)", "[リクエスト] <LIB001> (2026:12:01)", "[公開(追加)] <LIB003> (2026:12:02)" }, form.records.Cast<RecordClass>().Select(r => r.ToString()).ToArray());
 			Assert.Equal(new[] { 1200, 1234, 0 }, form.records.Cast<RecordClass>().Select(r => r.Download).ToArray());

@@ -30,7 +30,7 @@ namespace Vectorダウンロード数グラフ化アプリ.Tests
 		/// <summary>
 		/// ウィンドウを開き、起動時の「更新」が終わるまで待つ
 		/// </summary>
-		internal static string ExFormError;
+		internal static string ExFormText;
 
 		internal static MainForm Start(bool mail, bool save)
 		{
@@ -44,12 +44,12 @@ namespace Vectorダウンロード数グラフ化アプリ.Tests
 			MainForm form = new MainForm();
 
 			// 受信の誤りで ExForm が開いたままにならないよう、閉じて誤りを残す
-			ExFormError = null;
+			ExFormText = null;
 			Timer timer = new Timer { Interval = 200 };
 			timer.Tick += delegate
 			{
 				Utilities.ExForm ex = Utilities.ExForm.Instance as Utilities.ExForm;
-				if (ex != null && ex.button.Text == "閉じる") { ExFormError = ex.label.Text; ex.Close(); }
+				if (ex != null && ex.button.Text == "閉じる") { ExFormText = ex.label.Text; ex.Close(); }
 			};
 			timer.Start();
 			form.FormClosed += delegate { timer.Dispose(); };

@@ -15,6 +15,8 @@ for user in pop imap acct; do
   echo "$user:{PLAIN}pass" >> "$MAIL_DIR/passwd"
   mkdir -p "$MAIL_DIR/mail/$user/"{cur,new,tmp}
 done
+# acct は INBOX のほかに2つのフォルダを持つ（"&ZeVnLIqe-" は「日本語」）
+mkdir -p "$MAIL_DIR/mail/acct/.Archive/"{cur,new,tmp} "$MAIL_DIR/mail/acct/.&ZeVnLIqe-/"{cur,new,tmp}
 chown -R dovecot:dovecot "$MAIL_DIR/mail"
 sed -e "s|@DIR@|$MAIL_DIR|g" -e "s|@POP3@|$POP3_PORT|" -e "s|@IMAP@|$IMAP_PORT|" dovecot.conf > "$MAIL_DIR/dovecot.conf"
 dovecot -c "$MAIL_DIR/dovecot.conf"

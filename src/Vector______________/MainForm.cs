@@ -158,6 +158,17 @@ namespace Vectorダウンロード数グラフ化アプリ
 		}
 
 		/// <summary>
+		/// メール設定ボタン押下時
+		/// </summary>
+		private void button2_Click(object sender, EventArgs e)
+		{
+			using (ProfileForm form = new ProfileForm(this.profiles))
+			{
+				form.ShowDialog(this);
+			}
+		}
+
+		/// <summary>
 		/// 作者を選んだ時：ソフトの表と合計を表示する
 		/// </summary>
 		private void comboBox1_SelectedIndexChanged(object sender, EventArgs e)
@@ -666,6 +677,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 			this.dataGridView3.Columns["Rate2"].DefaultCellStyle.Format = "#,0.00";
 			this.comboBox1.SelectedIndexChanged += new EventHandler(this.comboBox1_SelectedIndexChanged);
 			this.button1.Click += new EventHandler(this.button1_Click);
+			this.button2.Click += new EventHandler(this.button2_Click);
 			this.dataGridView1.SelectionChanged += new EventHandler(this.dataGridView1_SelectionChanged);
 			this.dataGridView2.SelectionChanged += new EventHandler(this.dataGridView2_SelectionChanged);
 			this.dataGridView2.CellEndEdit += new DataGridViewCellEventHandler(this.dataGridView2_CellEndEdit);
