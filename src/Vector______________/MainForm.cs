@@ -54,7 +54,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 		/// <summary>
 		/// 解析結果（RecordA）
 		/// </summary>
-		public ArrayList authors = new ArrayList();
+		private ArrayList authors = new ArrayList();
 
 		/// <summary>
 		/// メールの設定（ProfileClass）
@@ -64,9 +64,9 @@ namespace Vectorダウンロード数グラフ化アプリ
 		/// <summary>
 		/// メールの振り分け規則（FilterClass）
 		/// </summary>
-		public ArrayList filters = new ArrayList();
+		private ArrayList filters = new ArrayList();
 
-		public ConfigClass config = new ConfigClass();
+		private ConfigClass config = new ConfigClass();
 
 		/// <summary>
 		/// 表を作り直している間は選択のイベントを無視する
@@ -137,9 +137,11 @@ namespace Vectorダウンロード数グラフ化アプリ
 		/// </summary>
 		private void ProfileWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
-			if (e.Error != null) Program.Error = e.Error;
-
-			if (e.Result is ArrayList)
+			if (e.Error != null)
+			{
+				Program.Error = e.Error;
+			}
+			else if (e.Result is ArrayList)
 			{
 				this.profiles = ExcludeClass.ReadExcludes(GetPath("exclude.txt"), (ArrayList)e.Result);
 				ShowError();
@@ -207,7 +209,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 		/// <summary>
 		/// グラフの系列を作る：合計、グループごと、作品ごと、ランキング（ranking\ソフト番号.txt があれば）
 		/// </summary>
-		public ArrayList GetGraphData(RecordB rb)
+		private ArrayList GetGraphData(RecordB rb)
 		{
 			ArrayList list = new ArrayList();
 			list.Add(new DataClass2(rb.SortedList, 2, GetConfigData(rb, "Total")));
@@ -401,7 +403,6 @@ namespace Vectorダウンロード数グラフ化アプリ
 			}
 			if (this.authors.Count != 0)
 			{
-				this.comboBox1.SelectedIndex = -1;
 				this.comboBox1.SelectedIndex = index;
 			}
 			else
