@@ -2,7 +2,7 @@
 # テストの実行：ビルドし、テスト用の Dovecot を 127.0.0.1 で起動して、xunit.console を Xvfb の下で動かす（日本語の環境で）
 set -e
 cd "$(dirname "$0")"
-export LANG=ja_JP.UTF-8
+export LANG=ja_JP.UTF-8 HOME=${HOME:-/root}
 dotnet build -c Release -v q Vector______________.Tests.csproj
 
 export MAIL_DIR=$(mktemp -d)
@@ -23,4 +23,7 @@ dovecot -c "$MAIL_DIR/dovecot.conf"
 trap 'doveadm -c "$MAIL_DIR/dovecot.conf" stop 2>/dev/null; rm -rf "$MAIL_DIR"' EXIT
 
 cd bin/Release/net48
-xvfb-run -a mono xunit.console.exe Vector______________.Tests.dll -noappdomain -parallel none
+xvfb-run -a mono xunit.console.exe Vector______________.Tests.dll -noappdomain -parallel none -xml results.xml
+python3 -c 'import sys, xml.etree.ElementTree as ET
+a = ET.parse("results.xml").getroot().find("assembly")
+print("%s passed, %s failed" % (a.get("passed"), a.get("failed")))'
