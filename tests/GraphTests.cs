@@ -44,6 +44,11 @@ namespace Vectorダウンロード数グラフ化アプリ.Tests
 			Assert.StartsWith("Total: 155", text);
 			Assert.Contains("<ライブラリ作品番号:L2>", text);
 			Assert.Contains("100/1,000", form.graphControl1.GetToolTipText(form.graphControl1.GetPoint((DataClass)list[5], 1)));
+
+			// 全部隠すと何も描かず、点もない
+			foreach (DataClass data in list) data.CheckBox.Checked = false;
+			form.graphControl1.Refresh();
+			Assert.Null(form.graphControl1.GetToolTipText(form.graphControl1.GetPoint(total, 3)));
 			form.Close();
 		}
 

@@ -95,6 +95,7 @@ namespace Utilities.GraphForm
 				}
 			}
 			if (maxValue == 0) maxValue = 1;
+			if (list.Count == 0) minDate = maxDate = DateTime.Today;
 			if (maxDate <= minDate) maxDate = minDate.AddDays(1);
 			visible = list;
 		}
