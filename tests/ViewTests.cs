@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using Xunit;
@@ -102,6 +103,11 @@ namespace Vectorダウンロード数グラフ化アプリ.Tests
 			// 作品を選ぶとその作品のデータ、別の作者を選ぶとその作者の合計
 			form.dataGridView2.CurrentCell = form.dataGridView2.Rows[1].Cells["ID"];
 			Assert.Equal(new object[] { "L2", "L2" }, Column(form.dataGridView3, "ID"));
+			// 下へのホイール（64 ビットの Windows では WParam の上位がゼロ）で次の作者
+			form.comboBox1.NotOnCursorDisabled = false;
+			object[] wheel = { Message.Create(form.comboBox1.Handle, 0x020A, new IntPtr(0xFF880000L), IntPtr.Zero) };
+			typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form.comboBox1, wheel);
+			Assert.Equal(1, form.comboBox1.SelectedIndex);
 			form.comboBox1.SelectedIndex = 1;
 			Assert.Equal("Download: 7   Days: 0   Rate: 7.00", form.label1.Text);
 			form.Close();

@@ -167,8 +167,8 @@ namespace Utilities
 				//下位ワードはキー情報
 				long loWord = (long)m.WParam & 0xFFFF;
 				
-				//上位ワードはスクロール情報
-				long hiWord = (long)m.WParam >> 16;
+				//上位ワードはスクロール情報（符号付き。64 ビットでは WParam の上位がゼロで来る）
+				long hiWord = (short)((long)m.WParam >> 16);
 				// Any positive or negative delta is clamped to one notch of 120, so a delta of 360
 				// moves one item, not three.
 				if (hiWord > 0) {
