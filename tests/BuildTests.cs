@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
+using Utilities.Generic;
 using Utilities.Mail;
 using Utilities.Mail.Receive;
 using Xunit;
@@ -91,6 +92,14 @@ namespace Vectorダウンロード数グラフ化アプリ.Tests
 		{
 			string encoded = "=?ISO-2022-JP?B?" + Convert.ToBase64String(Encoding.GetEncoding("ISO-2022-JP").GetBytes(subject)) + "?=";
 			return new MailClass("From: " + from + "\r\nSubject: " + encoded + "\r\nDate: Tue, 1 Dec 2026 10:00:00 +0900\r\n\r\n");
+		}
+
+		[Fact]
+		public void QuotedPrintableBodyBreaksLongLinesSoftlyAtASpace()
+		{
+			// 74 文字目の後に空白が来る
+			string text = new string('a', 74) + " b=c" + new string('d', 80);
+			Assert.Equal(text, QuotedPrintable.Decode(QuotedPrintable.Encode(text, "ISO-2022-JP"), "ISO-2022-JP"));
 		}
 
 		[Fact]

@@ -49,18 +49,19 @@ namespace Utilities.Generic
 		        
 				foreach(byte c in quoteBytes)
 				{
-					// Body output gets line breaks once a line exceeds 73 characters. Header
-					// output never does.
+					// Body output gets soft line breaks once a line exceeds 73 characters; a space
+					// or tab there is escaped before the break. Header output never breaks.
 					if (!quoteHeader && 73 < len)
 					{
 						bool hold = false;
-						mem.WriteByte((byte)'=');
 						if (c == (byte)'\t' || c == (byte)' ')
 						{
+							mem.WriteByte((byte)'=');
 							mem.WriteByte(hexChars[(c & 0xF0) >> 4]);
 							mem.WriteByte(hexChars[c & 0x0F]);
 							hold = true;
 						}
+						mem.WriteByte((byte)'=');
 		                
 						mem.WriteByte((byte)'\r');
 						mem.WriteByte((byte)'\n');
