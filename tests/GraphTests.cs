@@ -18,7 +18,8 @@ namespace Vectorダウンロード数グラフ化アプリ.Tests
 		{
 			ViewTests.Prepare(new ArrayList { BuildTests.Rec("L1", "2026/12/01", 100), BuildTests.Rec("L2", "2026/12/02", 10), BuildTests.Rec("L1", "2026/12/03", 130), BuildTests.Rec("L2", "2026/12/04", 25) }, "L1", "G1", "L2", "G2");
 			Directory.CreateDirectory(Path.GetDirectoryName(ranking));
-			File.WriteAllText(ranking, "2026/12/01,300,1000" + Environment.NewLine + "2026/12/04,100,1000" + Environment.NewLine);
+			// 総数のない行は読み飛ばす
+			File.WriteAllText(ranking, "2026/12/01,300,1000" + Environment.NewLine + "2026/12/02,200," + Environment.NewLine + "2026/12/04,100,1000" + Environment.NewLine);
 		}
 
 		public void Dispose()

@@ -180,7 +180,7 @@ namespace Utilities.GraphForm
 
         /// <summary>
         /// Line format is "date,rank,total". Fields that fail to parse become 0 (MinValue for the
-        /// date), not -1; a line with fewer than 3 fields throws.
+        /// date); a line with fewer than 3 fields throws.
         /// </summary>
         public RankingClass(string line)
         {
@@ -205,8 +205,8 @@ namespace Utilities.GraphForm
                 foreach (string line in lines)
                 {
                     RankingClass rc = new RankingClass(line);
-                    // Parse failures give 0, which this check does not filter out.
-                    if (rc.Rank != -1 && rc.Total != -1)
+                    // Parse failures give 0, and such a line is left out (Value divides by Total).
+                    if (rc.Rank != 0 && rc.Total != 0)
                         list.Add(rc);
                 }
             }
