@@ -55,6 +55,29 @@ namespace Vectorダウンロード数グラフ化アプリ.Tests
 		}
 
 		[Fact]
+		public void ResetForgetsTheExcludedMailsForGood()
+		{
+			ViewTests.Prepare(null);
+			ArrayList profiles = new ArrayList { ReceiveTests.Account("POP3", "acct") };
+			((ProfileClass)profiles[0]).Excludes.Add(new ExcludeClass("uid-1"));
+			ProfileClass.WriteProfiles(MainForm.GetPath("profile.txt"), profiles);
+			ExcludeClass.WriteExcludes(MainForm.GetPath("exclude.txt"), profiles);
+			MainForm form = ViewTests.Start(false, false);
+			Assert.Equal(1, ((ProfileClass)form.profiles[0]).Excludes.Count);
+
+			ProfileForm dialog = Open(form);
+			dialog.button_reset.PerformClick();
+			dialog.button_ok.PerformClick();
+			form.ch_mail.Checked = true;
+			form.RunUpdate();
+			ViewTests.WaitFor(() => !ProfileClass.Worker.IsBusy);
+			form.Close();
+
+			ArrayList read = ExcludeClass.ReadExcludes(MainForm.GetPath("exclude.txt"), ProfileClass.ReadProfiles(MainForm.GetPath("profile.txt")));
+			Assert.Equal(0, ((ProfileClass)read[0]).Excludes.Count);
+		}
+
+		[Fact]
 		public void ConnectionTestAndMailBoxesAgainstDovecot()
 		{
 			ViewTests.Prepare(null);

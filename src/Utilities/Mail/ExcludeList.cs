@@ -148,8 +148,9 @@ namespace Utilities.Mail {
             count++;
           }
         }
-        // When no account has entries, nothing is written and any existing file is left as it was.
-        if (count != 0) {
+        // When no account has entries, a file is only written over an existing one, so entries
+        // cleared since are not read back.
+        if (count != 0 || File.Exists(file)) {
           var cp = Encoding.GetEncoding("Shift-JIS");
           ExFile.WriteAllText(file, text, cp);
         }
