@@ -16,13 +16,13 @@ namespace Vectorダウンロード数グラフ化アプリ.Tests
 		private static int count = 0;
 
 		/// <summary>
-		/// メールを maildir の new/ に置く（本文は ISO-2022-JP、改行は CRLF）
+		/// メールを maildir の new/ に置く（本文は ISO-2022-JP、改行は CRLF、Subject はヘッダーの最後の行）
 		/// </summary>
 		internal static void PutMail(string user, string from, string subject, string date, string body)
 		{
 			Encoding jis = Encoding.GetEncoding("ISO-2022-JP");
-			string header = "From: " + from + "\r\nTo: author@example.com\r\nSubject: =?ISO-2022-JP?B?" + Convert.ToBase64String(jis.GetBytes(subject)) + "?=\r\n" +
-				"Date: " + date + "\r\nMIME-Version: 1.0\r\nContent-Type: text/plain; charset=ISO-2022-JP\r\nContent-Transfer-Encoding: 7bit\r\n\r\n";
+			string header = "From: " + from + "\r\nTo: author@example.com\r\nDate: " + date + "\r\nMIME-Version: 1.0\r\n" +
+				"Content-Type: text/plain; charset=ISO-2022-JP\r\nContent-Transfer-Encoding: 7bit\r\nSubject: =?ISO-2022-JP?B?" + Convert.ToBase64String(jis.GetBytes(subject)) + "?=\r\n\r\n";
 			byte[] bytes = Encoding.ASCII.GetBytes(header).Concat(jis.GetBytes(body.Replace("\n", "\r\n"))).ToArray();
 			File.WriteAllBytes(Path.Combine(Environment.GetEnvironmentVariable("MAIL_DIR"), "mail", user, "new", string.Format("{0}.M{1}.test", 1796000000 + count, count++)), bytes);
 		}

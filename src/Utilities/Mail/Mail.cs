@@ -75,11 +75,11 @@ namespace Utilities.Mail
         public MailClass(string text)
         {
             // Only the part before the first blank line is header, so the body is cut off before
-            // the header regex runs.
+            // the header regex runs; the last header line keeps its line break.
             int index = text.IndexOf("\r\n\r\n");
             if (index != -1)
             {
-                text = text.Substring(0, index);
+                text = text.Substring(0, index + 2);
             }
 
             foreach (Match match in regex1.Matches(text))
