@@ -1,9 +1,13 @@
 using System;
 using System.Collections;
+using System.ComponentModel;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.NetworkInformation;
 using System.Text;
 using Utilities.Mail;
+using Utilities.Mail.Receive;
 using Xunit;
 
 namespace Vectorダウンロード数グラフ化アプリ.Tests
@@ -80,6 +84,42 @@ namespace Vectorダウンロード数グラフ化アプリ.Tests
 		public void ImapReceiveAddsTheSiteMailsOnce()
 		{
 			ReceiveTwice("IMAP", "imap", 3);
+		}
+
+		[Fact]
+		public void Pop3ReceiveFromAnEmptyMailboxEndsWithoutWaitingForTheTimeout()
+		{
+			// 空のメールボックスは「TOP 1 0」に1行の -ERR を返す
+			ViewTests.Prepare(null);
+			ProfileClass account = Account("POP3", "acct");
+			account.Timeout = 20;
+			ProfileClass.WriteProfiles(MainForm.GetPath("profile.txt"), new ArrayList { account });
+			Stopwatch watch = Stopwatch.StartNew();
+			MainForm form = ViewTests.Start(true, false);
+			Assert.InRange(watch.Elapsed.TotalSeconds, 0, 10);
+			Assert.Null(ViewTests.ExFormText);
+			Assert.True(File.Exists(MainForm.GetPath("record.txt")));
+			form.Close();
+		}
+
+		[Fact]
+		public void ImapKeepsJapaneseTextSplitAcrossReadsAndClosesTheConnection()
+		{
+			// 1 MiB を超える本文は何回かに分けて読まれ、その境目は漢字の並ぶ途中に来る
+			string[] lines = Enumerable.Range(0, 1400).Select(i => i.ToString("D4") + new string('漢', 400)).ToArray();
+			PutMail("acct/.Archive", site, "長い本文", "Thu, 3 Dec 2026 10:00:00 +0900", string.Join("\n", lines) + "\n");
+			ProfileClass account = Account("IMAP", "acct");
+			account.MailBoxes = MailBox.GetMailBoxes2("Archive(-)<2>;");
+
+			ReceiveMail rm = ReceiveMail.GetMailClass(account);
+			DoWorkEventArgs e = new DoWorkEventArgs(null);
+			rm.MainWorker_DoWork(rm.MainWorker, e);
+			Assert.Null(rm.Error);
+			MailClass mail = ((ArrayList)e.Result).Cast<MailClass>().Single();
+			Assert.Equal(lines, mail.Body.Split(new[] { "\r\n" }, StringSplitOptions.None).Take(lines.Length).ToArray());
+
+			int port = account.Port;
+			ViewTests.WaitFor(() => !IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections().Any(c => c.RemoteEndPoint.Port == port && c.State == TcpState.CloseWait));
 		}
 	}
 }

@@ -5,6 +5,7 @@ namespace Utilities.Mail.Receive
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Globalization;
+    using System.Linq;
     using System.Net.Security;
     using System.Net.Sockets;
     using System.Text;
@@ -88,7 +89,7 @@ namespace Utilities.Mail.Receive
                     {
                         msg = "接続状態を確認中…";
                         worker.ReportProgress(-1, msg);
-                        this.Noop();
+                        this.GetResponse("NOOP");
                     }
                 }
             }
@@ -485,11 +486,21 @@ namespace Utilities.Mail.Receive
             }
         }
 
+        /// <summary>
+        /// The connection is closed after LOGOUT, also when LOGOUT or an earlier step failed.
+        /// </summary>
         private string Logout()
         {
             string cmd = "LOGOUT";
-            string rsp = this.GetResponse(cmd);
-            return rsp;
+            try
+            {
+                string rsp = this.GetResponse(cmd);
+                return rsp;
+            }
+            finally
+            {
+                this.client.Close();
+            }
         }
 
         private string GetResponse()
@@ -534,9 +545,10 @@ namespace Utilities.Mail.Receive
             }
 
             string rsp = "";
-            // Reads in chunks of up to 1 MiB, each decoded on its own, so a multibyte character
-            // split across two reads can decode wrongly.
+            // Reads in chunks of up to 1 MiB and decodes all the bytes read so far together, so a
+            // shifted Japanese section split across two reads decodes whole.
             byte[] resbyte = new byte[0];
+            byte[] all = new byte[0];
             do
             {
                 Array.Resize(ref resbyte, 1024 * 1024);
@@ -544,7 +556,8 @@ namespace Utilities.Mail.Receive
                 if (len > 0)
                 {
                     Array.Resize(ref resbyte, len);
-                    rsp += Encoding.GetEncoding(cst).GetString(resbyte);
+                    all = all.Concat(resbyte).ToArray();
+                    rsp = Encoding.GetEncoding(cst).GetString(all);
                 }
                 else
                 {
@@ -569,6 +582,7 @@ namespace Utilities.Mail.Receive
             this.regex = new Regex(@".*\r\nTAGN\sOK\s.+\r$");
             string rsp = "";
             byte[] resbyte = new byte[0];
+            byte[] all = new byte[0];
             do
             {
                 Array.Resize(ref resbyte, 1024 * 1024);
@@ -576,7 +590,8 @@ namespace Utilities.Mail.Receive
                 if (len > 0)
                 {
                     Array.Resize(ref resbyte, len);
-                    rsp += Encoding.GetEncoding(cst).GetString(resbyte);
+                    all = all.Concat(resbyte).ToArray();
+                    rsp = Encoding.GetEncoding(cst).GetString(all);
                 }
                 else
                 {

@@ -75,7 +75,7 @@ namespace Utilities.Mail.Receive
 
                 status = "接続状態を確認中…";
                 worker.ReportProgress(-1, status);
-                Noop();
+                GetResponse("NOOP");
                 if (worker.CancellationPending) goto Finally;
             }
             catch (Exception ex)
@@ -446,11 +446,21 @@ namespace Utilities.Mail.Receive
             return GetResponse(req);
         }
 
+        /// <summary>
+        /// The connection is closed after QUIT, also when QUIT or an earlier step failed.
+        /// </summary>
         private string Logout()
         {
             string req = "QUIT";
 
-            return GetResponse(req);
+            try
+            {
+                return GetResponse(req);
+            }
+            finally
+            {
+                client.Close();
+            }
         }
 
         private string GetResponse()
@@ -483,26 +493,29 @@ namespace Utilities.Mail.Receive
             // at the first CRLF.
             bool RetrFlag = (req.ToUpper().StartsWith("RETR") || req.ToUpper().StartsWith("TOP") || req.ToUpper().StartsWith("UIDL\r\n"));
             string str = "";
+            byte[] all = new byte[0];
 
             do
             {
                 byte[] buf = new byte[0];
                 Array.Resize<byte>(ref buf, 1024 * 1024);
-                // Each read takes at most 1 MB; the chunks are decoded one by one, so a multibyte
-                // character split across reads may decode badly.
+                // Each read takes at most 1 MB; the bytes read so far are decoded together, so a
+                // shifted Japanese section split across reads decodes whole.
                 int bufSize = stm.Read(buf, 0, buf.Length);
                 if (bufSize > 0)
                 {
                     Array.Resize<byte>(ref buf, bufSize);
-                    str += Encoding.GetEncoding(cst).GetString(buf);
+                    all = all.Concat(buf).ToArray();
+                    str = Encoding.GetEncoding(cst).GetString(all);
                 }
                 else throw new Exception("Read Error.");
 
                 // The end check runs only once no more bytes are waiting, so a reply whose
-                // terminator arrives in a later packet keeps reading.
+                // terminator arrives in a later packet keeps reading. An error reply to a
+                // multi-line command is one line.
                 if (!stm.DataAvailable) //  全て読み込んだかを判定
                     if ((RetrFlag && str.StartsWith("+") || str.EndsWith("\r\n")) &&
-                        (!RetrFlag || str.EndsWith("\r\n.\r\n")))
+                        (!RetrFlag || !str.StartsWith("+") || str.EndsWith("\r\n.\r\n")))
                         break;
             } while (!WorkerCancellationPending);
 
@@ -521,6 +534,7 @@ namespace Utilities.Mail.Receive
 
             bool RetrFlag = (req.ToUpper().StartsWith("RETR") || req.ToUpper().StartsWith("TOP") || req.ToUpper().StartsWith("UIDL\r\n"));
             string str = "";
+            byte[] all = new byte[0];
 
             do
             {
@@ -530,13 +544,14 @@ namespace Utilities.Mail.Receive
                 if (bufSize > 0)
                 {
                     Array.Resize<byte>(ref buf, bufSize);
-                    str += Encoding.GetEncoding(cst).GetString(buf);
+                    all = all.Concat(buf).ToArray();
+                    str = Encoding.GetEncoding(cst).GetString(all);
                 }
                 else throw new Exception("Read Error.");
 
                 // SslStream has no DataAvailable, so the end check is tried after each read.
                 if ((RetrFlag && str.StartsWith("+") || str.EndsWith("\r\n")) &&
-                    (!RetrFlag || str.EndsWith("\r\n.\r\n")))
+                    (!RetrFlag || !str.StartsWith("+") || str.EndsWith("\r\n.\r\n")))
                     break;
             } while (!WorkerCancellationPending);
 
