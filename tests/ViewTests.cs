@@ -42,6 +42,8 @@ namespace Vectorダウンロード数グラフ化アプリ.Tests
 			Properties.Settings.Default.ch_save = save;
 			// 前のテストが失敗して開いたままのウィンドウを閉じる
 			foreach (Form open in Application.OpenForms.Cast<Form>().ToArray()) open.Close();
+			// 前のテストの profile.txt の書き込みが終わってから開く（テストの順は xunit が決める）
+			WaitFor(() => !Utilities.Mail.ProfileClass.Worker.IsBusy);
 			MainForm form = new MainForm();
 
 			// 受信の誤りで ExForm が開いたままにならないよう、閉じて誤りを残す

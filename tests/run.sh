@@ -3,7 +3,7 @@
 set -e
 cd "$(dirname "$0")"
 export LANG=ja_JP.UTF-8 HOME=${HOME:-/root}
-dotnet build -c Release -v q Vector______________.Tests.csproj
+dotnet build -c Release -v q Vectorダウンロード数グラフ化アプリ.Tests.csproj
 
 export MAIL_DIR=$(mktemp -d)
 ports=($(python3 -c 'import socket
@@ -23,7 +23,7 @@ dovecot -c "$MAIL_DIR/dovecot.conf"
 trap 'doveadm -c "$MAIL_DIR/dovecot.conf" stop 2>/dev/null; rm -rf "$MAIL_DIR"' EXIT
 
 cd bin/Release/net48
-xvfb-run -a mono xunit.console.exe Vector______________.Tests.dll -noappdomain -parallel none -xml results.xml
+xvfb-run -a mono xunit.console.exe Vectorダウンロード数グラフ化アプリ.Tests.dll -noappdomain -parallel none -xml results.xml
 python3 -c 'import sys, xml.etree.ElementTree as ET
 a = ET.parse("results.xml").getroot().find("assembly")
 print("%s passed, %s failed" % (a.get("passed"), a.get("failed")))'
