@@ -243,7 +243,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 			return list;
 		}
 
-		private static Regex regex1 = new Regex(
+		private static Regex requestRegex = new Regex(
 			@".*----<ライブラリ作品番号:(?<id1>.+?)>----\r\n" +
 			@"(?<title>.+?)\r\n" +
 			@"(?<file>.+?)\s.+?\r\n" +
@@ -256,22 +256,22 @@ namespace Vectorダウンロード数グラフ化アプリ
 		{
 			ArrayList list = new ArrayList();
 			string text = mail.Body;
-			string[] text2 = GetUserInfo(text);
+			string[] userInfo = GetUserInfo(text);
 			DateTime date = GetDateTime1(mail.Subject);
 
-			Match match = regex1.Match(text);
+			Match match = requestRegex.Match(text);
 			while (match.Success)
 			{
 				// Each mail format maps to a fixed record Type: flag 1 gives 2, flag 2 gives 3,
 				// and flag 3 gives 1 for additions and 0 for removals.
 				RecordClass rec = new RecordClass(2);
-				rec.User = text2[0];
-				rec.UserID = text2[1];
+				rec.User = userInfo[0];
+				rec.UserID = userInfo[1];
 				rec.DateTime1 = mail.Date;
 				rec.DateTime2 = date;
 				rec.ID1 = match.Groups["id1"].Value;
 				rec.ID2 = match.Groups["id2"].Value.ToUpper();
-				// regex1 defines no flag group, so Flag is always empty for these records.
+				// requestRegex defines no flag group, so Flag is always empty for these records.
 				rec.Flag = match.Groups["flag"].Value;
 				// Download counts carry thousands separators, so "1,234" becomes 1234 after the
 				// commas are removed; a count that still fails to parse becomes 0.
@@ -286,7 +286,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 			return list;
 		}
 
-		private static Regex regex2 = new Regex(
+		private static Regex monthEndRegex = new Regex(
 			@".*----<ライブラリ作品番号:(?<id1>.+?)>---\r\n" +
 			@"\((?<flag>.)\)(?<title>.+?)\r\n" +
 			@"\s*(?<file>.+?)\s.+?\r\n" +
@@ -299,15 +299,15 @@ namespace Vectorダウンロード数グラフ化アプリ
 		{
 			ArrayList list = new ArrayList();
 			string text = mail.Body;
-			string[] text2 = GetUserInfo(text);
+			string[] userInfo = GetUserInfo(text);
 			DateTime date = GetDateTime2(text);
 
-			Match match = regex2.Match(text);
+			Match match = monthEndRegex.Match(text);
 			while (match.Success)
 			{
 				RecordClass rec = new RecordClass(3);
-				rec.User = text2[0];
-				rec.UserID = text2[1];
+				rec.User = userInfo[0];
+				rec.UserID = userInfo[1];
 				rec.DateTime1 = mail.Date;
 				rec.DateTime2 = date;
 				rec.ID1 = match.Groups["id1"].Value;
@@ -324,7 +324,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 			return list;
 		}
 
-		private static Regex regex3 = new Regex(
+		private static Regex addedRegex = new Regex(
 			@".*-v-----<ライブラリ作品番号:(?<id1>.+?)>\r\n" +
 			@"\((?<flag>.)\)\s(?<title>.+?)\r\n" +
 			@"\s*(?<file>.+?)\s.+?\r\n" +
@@ -333,7 +333,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 			@"\s説明ページ:\s(?<url>.+/(?<id2>.+?).html)\r\n" +
 			@".*?");
 
-		private static Regex regex4 = new Regex(
+		private static Regex removedRegex = new Regex(
 			@".*-v-----<ライブラリ作品番号:(?<id1>.+?)>\r\n" +
 			@"\((?<flag>.)\)\s(?<title>.+?)\r\n" +
 			@"\s*(?<file>.+?)\s.+?\r\n" +
@@ -346,23 +346,23 @@ namespace Vectorダウンロード数グラフ化アプリ
 		{
 			ArrayList list = new ArrayList();
 			string text = mail.Body;
-			string[] text2 = GetUserInfo(text);
+			string[] userInfo = GetUserInfo(text);
 			// The date used for both lists is the mail's received date with the time cut off.
 			DateTime date = GetDateTime3(mail.Date);
 
-			Match match = regex3.Match(text);
+			Match match = addedRegex.Match(text);
 			while (match.Success)
 			{
 				RecordClass rec = new RecordClass(1);
-				rec.User = text2[0];
-				rec.UserID = text2[1];
+				rec.User = userInfo[0];
+				rec.UserID = userInfo[1];
 				rec.DateTime1 = mail.Date;
 				rec.DateTime2 = date;
 				rec.ID1 = match.Groups["id1"].Value;
 				rec.ID2 = match.Groups["id2"].Value.ToUpper();
 				rec.Flag = match.Groups["flag"].Value;
-				// regex3 has no dl group, so Download is 0 for these records; regex4 has no url or
-				// id2 group, so URL and ID2 are empty for removals.
+				// addedRegex has no dl group, so Download is 0 for these records; removedRegex has
+				// no url or id2 group, so URL and ID2 are empty for removals.
 				int.TryParse(match.Groups["dl"].Value, out rec.Download);
 				rec.Title = match.Groups["title"].Value.Trim();
 				rec.FileName = match.Groups["file"].Value;
@@ -372,12 +372,12 @@ namespace Vectorダウンロード数グラフ化アプリ
 				match = match.NextMatch();
 			}
 
-			match = regex4.Match(text);
+			match = removedRegex.Match(text);
 			while (match.Success)
 			{
 				RecordClass rec = new RecordClass(0);
-				rec.User = text2[0];
-				rec.UserID = text2[1];
+				rec.User = userInfo[0];
+				rec.UserID = userInfo[1];
 				rec.DateTime1 = mail.Date;
 				rec.DateTime2 = date;
 				rec.ID1 = match.Groups["id1"].Value;
@@ -398,7 +398,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 		{
 			ArrayList list = new ArrayList();
 			string text = mail.Body;
-			string[] text2 = GetUserInfo(text);
+			string[] userInfo = GetUserInfo(text);
 			DateTime date = GetDateTime3(mail.Date);
 
 			Match match = Regex.Match(text, @"(?:.|\n)+?◆今回追加したソフト◆(?<add>(?:.|\n)+?)----------(?:.|\n)+?");
@@ -414,8 +414,8 @@ namespace Vectorダウンロード数グラフ化アプリ
 				while (match2.Success)
 				{
 					RecordClass rec = new RecordClass(1);
-					rec.User = text2[0];
-					rec.UserID = text2[1];
+					rec.User = userInfo[0];
+					rec.UserID = userInfo[1];
 					rec.DateTime1 = mail.Date;
 					rec.DateTime2 = date;
 					rec.ID1 = match2.Groups["id1"].Value;
@@ -444,8 +444,8 @@ namespace Vectorダウンロード数グラフ化アプリ
 				while (match2.Success)
 				{
 					RecordClass rec = new RecordClass(0);
-					rec.User = text2[0];
-					rec.UserID = text2[1];
+					rec.User = userInfo[0];
+					rec.UserID = userInfo[1];
 					rec.DateTime1 = mail.Date;
 					rec.DateTime2 = date;
 					rec.ID1 = match2.Groups["id1"].Value;
@@ -467,13 +467,13 @@ namespace Vectorダウンロード数グラフ化アプリ
 		/// <summary>
 		/// If no match is found, both name and ID come back as empty strings rather than null.
 		/// </summary>
-		private static Regex regex5 = new Regex(@"(?:.|\n)*?(?<user>.+?)様.*ライブラリ作者番号[\s:：]{0,2}(?<id>.+?)[\)）](?:.|\n)*?");
-		private static Regex regex6 = new Regex(@".*(?<date>\d{2}-\d{2}-\d{2}).*");
-		private static Regex regex7 = new Regex(@"(?:.|\n)+?このリストは(?<date>.+?)に作成しています(?:.|\n)+?");
+		private static Regex userRegex = new Regex(@"(?:.|\n)*?(?<user>.+?)様.*ライブラリ作者番号[\s:：]{0,2}(?<id>.+?)[\)）](?:.|\n)*?");
+		private static Regex subjectDateRegex = new Regex(@".*(?<date>\d{2}-\d{2}-\d{2}).*");
+		private static Regex listDateRegex = new Regex(@"(?:.|\n)+?このリストは(?<date>.+?)に作成しています(?:.|\n)+?");
 
 		public static string[] GetUserInfo(string text)
 		{
-			Match match = regex5.Match(text);
+			Match match = userRegex.Match(text);
 			string user = match.Groups["user"].Value.Trim();
 			string id = match.Groups["id"].Value.Trim();
 
@@ -485,14 +485,14 @@ namespace Vectorダウンロード数グラフ化アプリ
 			DateTime date;
 			// A subject without a dd-dd-dd date, or one that fails to parse, yields
 			// DateTime.MinValue.
-			DateTime.TryParse(regex6.Match(text).Groups["date"].Value, out date);
+			DateTime.TryParse(subjectDateRegex.Match(text).Groups["date"].Value, out date);
 			return date;
 		}
 
 		public static DateTime GetDateTime2(string text)
 		{
 			DateTime date;
-			DateTime.TryParse(regex7.Match(text).Groups["date"].Value, out date);
+			DateTime.TryParse(listDateRegex.Match(text).Groups["date"].Value, out date);
 			return date;
 		}
 

@@ -24,20 +24,20 @@ namespace Utilities.Mail
         /// Matches "Key:" followed by zero or more " value\r\n" lines; each line is one capture of
         /// the value group, so folded headers come back as several captures.
         /// </summary>
-        private static Regex regex1 = new Regex("(?<key>\\S+):(\\s(?<value>.*)\\r\\n)*.*?");
+        private static Regex headerRegex = new Regex("(?<key>\\S+):(\\s(?<value>.*)\\r\\n)*.*?");
 
         /// <summary>
         /// Finds RFC 2047 encoded words such as "=?charset?B?text?="; the whole token, "=?" to
         /// "?=", lands in the value group.
         /// </summary>
-        private static Regex regex2 = new Regex(@".*?(?<value>=\?(.*?\?[B|Q]\?.*?)?\?=).*?");
+        private static Regex encodedWordRegex = new Regex(@".*?(?<value>=\?(.*?\?[B|Q]\?.*?)?\?=).*?");
 
         /// <summary>
         /// Matches a date ending in a numeric offset and a three-letter zone in brackets, e.g.
         /// "Mon, 1 Jan 2001 10:00:00 +0900 (JST)" gives value "Mon, 1 Jan 2001 10:00:00" and diff
         /// "+0900".
         /// </summary>
-        private static Regex regex3 = new Regex("\\s*(?<value>.+)\\s(?<diff>[+-]\\d{4})\\s(\\((?<loc>[a-zA-Z]{3})\\))\\s*");
+        private static Regex dateRegex = new Regex("\\s*(?<value>.+)\\s(?<diff>[+-]\\d{4})\\s(\\((?<loc>[a-zA-Z]{3})\\))\\s*");
 
         #endregion
 
@@ -82,7 +82,7 @@ namespace Utilities.Mail
                 text = text.Substring(0, index + 2);
             }
 
-            foreach (Match match in regex1.Matches(text))
+            foreach (Match match in headerRegex.Matches(text))
             {
                 string key = match.Groups["key"].Value;
                 string value = string.Empty;
@@ -261,7 +261,7 @@ namespace Utilities.Mail
         {
             // Each encoded word is replaced by its decoded text in place, so plain text around it
             // stays as it was.
-            foreach (Match match in regex2.Matches(text))
+            foreach (Match match in encodedWordRegex.Matches(text))
             {
                 string subject = match.Groups["value"].Value;
                 string newsubject = this.GetSubject(subject);
@@ -305,12 +305,12 @@ namespace Utilities.Mail
         /// </summary>
         public DateTime SetDateTime(string text)
         {
-            Match match3 = regex3.Match(text);
-            if (match3.Success)
+            Match match = dateRegex.Match(text);
+            if (match.Success)
             {
                 // The bracketed zone name is dropped and only the numeric offset is passed to
                 // TryParse. A failed parse leaves MinValue.
-                DateTime.TryParse(string.Format("{0} {1}", match3.Groups["value"].Value, match3.Groups["diff"].Value), out this.Date);
+                DateTime.TryParse(string.Format("{0} {1}", match.Groups["value"].Value, match.Groups["diff"].Value), out this.Date);
             }
 
             if (this.Date.Equals(DateTime.MinValue))
