@@ -45,7 +45,7 @@ namespace Utilities
 		/// <summary>
 		/// クローズ抑止フラグ
 		/// </summary>
-		private bool flag = true;
+		private bool cancelClose = true;
 		
 		/// <summary>
 		/// コンストラクタ
@@ -102,9 +102,9 @@ namespace Utilities
 		/// </summary>
 		private void ExForm_FormClosing(object sender, FormClosingEventArgs e)
 		{
-			// Closing is cancelled unless this class's Close has cleared flag first, so other
+			// Closing is cancelled unless this class's Close has cleared cancelClose first, so other
 			// callers of Form.Close cannot dismiss the dialog.
-			e.Cancel = flag;
+			e.Cancel = cancelClose;
 		}
 		
 		/// <summary>
@@ -161,7 +161,7 @@ namespace Utilities
 			this.Size = this.MinimumSize = this.MaximumSize = new Size(320, 140);
 			
 			//クローズ中断を解除する
-			flag = false;
+			cancelClose = false;
 			
 			// This Close hides Form.Close rather than overriding it. A call through a Form
 			// reference such as Instance therefore still gets cancelled.

@@ -4,9 +4,9 @@ namespace Vectorダウンロード数グラフ化アプリ
 
     public abstract class AbstRecord
     {
-        public abstract string GetTextLine(bool flag);
+        public abstract string GetTextLine(bool detail);
 
-        public abstract string GetHeaderText(bool flag);
+        public abstract string GetHeaderText(bool detail);
     }
 
     #endregion
@@ -128,7 +128,7 @@ namespace Vectorダウンロード数グラフ化アプリ
             }
         }
 
-        public override string GetTextLine(bool flag)
+        public override string GetTextLine(bool detail)
         {
             string text = string.Empty;
 
@@ -139,7 +139,7 @@ namespace Vectorダウンロード数グラフ化アプリ
             return text;
         }
 
-        public override string GetHeaderText(bool flag)
+        public override string GetHeaderText(bool detail)
         {
             string text = string.Empty;
 
@@ -518,7 +518,7 @@ namespace Vectorダウンロード数グラフ化アプリ
         {
             System.Collections.ArrayList recordList = new System.Collections.ArrayList();
 
-            bool flag = false;
+            bool hasGroup = false;
 
             for (int i = 0; i < records.Count; i++)
             {
@@ -528,9 +528,9 @@ namespace Vectorダウンロード数グラフ化アプリ
                 {
                     RecordC recordC = new RecordC(r);
 
-                    // The group comes from the config; flag records whether at least one record
-                    // got a non-empty group.
-                    flag |= !string.IsNullOrEmpty(recordC.Group = config.GetGroupData(recordC.ID));
+                    // The group comes from the config; hasGroup records whether at least one
+                    // record got a non-empty group.
+                    hasGroup |= !string.IsNullOrEmpty(recordC.Group = config.GetGroupData(recordC.ID));
 
                     recordList.Add(recordC);
                 }
@@ -538,7 +538,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 
             // If no record has a group, all of them are put into group "A" and that is written
             // back to the config, so a newly seen software starts with a single group.
-            if (!flag)
+            if (!hasGroup)
             {
                 foreach (RecordC rc in recordList)
                 {
@@ -583,7 +583,7 @@ namespace Vectorダウンロード数グラフ化アプリ
             return groupList;
         }
 
-        public override string GetTextLine(bool flag)
+        public override string GetTextLine(bool detail)
         {
             string text = string.Empty;
 
@@ -594,7 +594,7 @@ namespace Vectorダウンロード数グラフ化アプリ
             return text;
         }
 
-        public override string GetHeaderText(bool flag)
+        public override string GetHeaderText(bool detail)
         {
             string text = string.Empty;
 
@@ -776,7 +776,7 @@ namespace Vectorダウンロード数グラフ化アプリ
             return recordList;
         }
 
-        public override string GetTextLine(bool flag)
+        public override string GetTextLine(bool detail)
         {
             string text = string.Empty;
 
@@ -791,7 +791,7 @@ namespace Vectorダウンロード数グラフ化アプリ
             return text;
         }
 
-        public override string GetHeaderText(bool flag)
+        public override string GetHeaderText(bool detail)
         {
             string text = string.Empty;
 
@@ -938,15 +938,15 @@ namespace Vectorダウンロード数グラフ化アプリ
             return compare;
         }
 
-        public override string GetTextLine(bool flag)
+        public override string GetTextLine(bool detail)
         {
             string text = string.Empty;
 
-            // With flag set, user columns are added before and file and outline columns after. The
-            // columns must stay in step with GetHeaderText(flag).
-            if (flag) text += string.Format("{0}", UserID);
-            if (flag) text += string.Format("\t{0}", User);
-            if (flag) text += string.Format("\t");
+            // With detail set, user columns are added before and file and outline columns after.
+            // The columns must stay in step with GetHeaderText(detail).
+            if (detail) text += string.Format("{0}", UserID);
+            if (detail) text += string.Format("\t{0}", User);
+            if (detail) text += string.Format("\t");
 
             text += string.Format("{0}", Group);
             text += string.Format("\t{0}", ID1);
@@ -954,27 +954,27 @@ namespace Vectorダウンロード数グラフ化アプリ
             text += string.Format("\t{0}", TypeText);
             text += string.Format("\t{0}", Title);
 
-            if (flag) text += string.Format("\t{0}", FileName);
-            if (flag) text += string.Format("\t{0}", Flag);
+            if (detail) text += string.Format("\t{0}", FileName);
+            if (detail) text += string.Format("\t{0}", Flag);
 
             text += string.Format("\t{0}", Download.ToString());
             text += string.Format("\t{0}", Total1.ToString());
             text += string.Format("\t{0}", Total2.ToString());
             text += string.Format("\t{0}", Rate1.ToString());
 
-            if (flag) text += string.Format("\t{0}", Outline);
-            if (flag) text += string.Format("\t{0}", URL);
+            if (detail) text += string.Format("\t{0}", Outline);
+            if (detail) text += string.Format("\t{0}", URL);
 
             text += System.Environment.NewLine;
 
             return text;
         }
 
-        public override string GetHeaderText(bool flag)
+        public override string GetHeaderText(bool detail)
         {
             string text = string.Empty;
 
-            if (!flag)
+            if (!detail)
             {
                 text = string.Format("Group\tID\tDate\tType\tTitle\tDownload\tSubtotal\tTotal\tRate");
             }
@@ -992,30 +992,30 @@ namespace Vectorダウンロード数グラフ化アプリ
         {
             public int Compare(object objA, object objB)
             {
-                RecordD ticketA = objA as RecordD;
-                RecordD ticketB = objB as RecordD;
+                RecordD x = objA as RecordD;
+                RecordD y = objB as RecordD;
 
-                if (ticketA == null && ticketB == null) return 0;
+                if (x == null && y == null) return 0;
 
-                if (ticketA == null) return 1;
+                if (x == null) return 1;
 
-                if (ticketB == null) return -1;
+                if (y == null) return -1;
 
                 // Records with an empty group sort after all records with a group, and null
                 // entries sort last.
-                if (string.IsNullOrEmpty(ticketA.Group) && !string.IsNullOrEmpty(ticketB.Group)) return 1;
+                if (string.IsNullOrEmpty(x.Group) && !string.IsNullOrEmpty(y.Group)) return 1;
 
-                if (!string.IsNullOrEmpty(ticketA.Group) && string.IsNullOrEmpty(ticketB.Group)) return -1;
+                if (!string.IsNullOrEmpty(x.Group) && string.IsNullOrEmpty(y.Group)) return -1;
 
-                int compare = string.Compare(ticketA.Group, ticketB.Group);
+                int compare = string.Compare(x.Group, y.Group);
 
-                if (compare == 0) compare = ticketA.DateTime2.CompareTo(ticketB.DateTime2);
+                if (compare == 0) compare = x.DateTime2.CompareTo(y.DateTime2);
 
-                if (compare == 0) compare = (RecordClass.orders[ticketA.Type]) - (RecordClass.orders[ticketB.Type]);
+                if (compare == 0) compare = (RecordClass.orders[x.Type]) - (RecordClass.orders[y.Type]);
 
-                if (compare == 0) compare = ticketA.ID1.CompareTo(ticketB.ID1);
+                if (compare == 0) compare = x.ID1.CompareTo(y.ID1);
 
-                if (compare == 0) compare = ticketA.ID2.CompareTo(ticketB.ID2);
+                if (compare == 0) compare = x.ID2.CompareTo(y.ID2);
 
                 return compare;
             }

@@ -36,15 +36,15 @@ namespace Utilities.Mail {
     }
 
     public string GetText(ProfileClass prof) {
-      string strs = "Protocol: " + prof.Protocol + Environment.NewLine;
-      strs += "Server: " + prof.Server + Environment.NewLine;
-      strs += "User: " + prof.User + Environment.NewLine;
+      string text = "Protocol: " + prof.Protocol + Environment.NewLine;
+      text += "Server: " + prof.Server + Environment.NewLine;
+      text += "User: " + prof.User + Environment.NewLine;
       foreach (ExcludeClass ex in this) {
-        strs += ex.ToString() + Environment.NewLine;
+        text += ex.ToString() + Environment.NewLine;
       }
       // The extra NewLine, plus the caller's, leaves a blank line between accounts for the
       // reader's split.
-      return strs + Environment.NewLine;
+      return text + Environment.NewLine;
     }
 
     #region オーバーライド
@@ -101,11 +101,11 @@ namespace Utilities.Mail {
     }
 
     public override string ToString() {
-      string strs = UID;
+      string text = UID;
       // MinValue means there is no subject or date, so only the bare UID is written. This matches
       // the reading regex.
-      if (!DateTime.Equals(Date, DateTime.MinValue)) { strs += string.Format("（\"{0}\", {1:g}）", Subject, Date); }
-      return strs;
+      if (!DateTime.Equals(Date, DateTime.MinValue)) { text += string.Format("（\"{0}\", {1:g}）", Subject, Date); }
+      return text;
     }
 
     #endregion
@@ -119,10 +119,10 @@ namespace Utilities.Mail {
         string text = ExFile.ReadAllText(file, cp);
         // Accounts are separated by blank lines. Block 0 is the "#" header, so the loop starts at
         // 1.
-        string[] text2 = text.Split(new[] { Environment.NewLine + Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
-        for (int i = 1; i < text2.Length; i++) {
+        string[] blocks = text.Split(new[] { Environment.NewLine + Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+        for (int i = 1; i < blocks.Length; i++) {
           try {
-            ExcludeList exList = new ExcludeList(text2[i]);
+            ExcludeList exList = new ExcludeList(blocks[i]);
             int n = list.IndexOf(exList);
             if (n != -1) {
               (list[n] as ProfileClass).Excludes = exList;

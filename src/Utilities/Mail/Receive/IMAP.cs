@@ -25,9 +25,9 @@ namespace Utilities.Mail.Receive
 
         private TcpClient client = new TcpClient();
 
-        private NetworkStream stream1;
+        private NetworkStream stream;
 
-        private SslStream stream2;
+        private SslStream sslStream;
 
         private string tagn = "TAGN ";
 
@@ -277,7 +277,7 @@ namespace Utilities.Mail.Receive
 
                                     // Sends a NOOP after every 30 messages to keep the session
                                     // alive during long runs; NOOP errors are swallowed.
-                                    if (i % 30 == 29)
+                                    if (i % noop == noop - 1)
                                     {
                                         this.Noop();
                                     }
@@ -449,15 +449,15 @@ namespace Utilities.Mail.Receive
             this.client.Connect(this.Profile.Server, this.Profile.Port);
             if (!this.Profile.SSL)
             {
-                this.stream1 = this.client.GetStream();
-                this.stream2 = null;
+                this.stream = this.client.GetStream();
+                this.sslStream = null;
             }
             else
             {
-                this.stream1 = null;
-                this.stream2 = new SslStream(this.client.GetStream());
+                this.stream = null;
+                this.sslStream = new SslStream(this.client.GetStream());
                 // The certificate is checked against the server name given in the profile.
-                this.stream2.AuthenticateAsClient(this.Profile.Server);
+                this.sslStream.AuthenticateAsClient(this.Profile.Server);
             }
 
             // Reads the greeting with no command sent, so exactly one read is done.
@@ -518,11 +518,11 @@ namespace Utilities.Mail.Receive
             string rsp;
             if (!this.Profile.SSL)
             {
-                rsp = this.StreamWriteAndRead(this.stream1, cmd, this.cset);
+                rsp = this.StreamWriteAndRead(this.stream, cmd, this.cset);
             }
             else
             {
-                rsp = this.StreamWriteAndRead(this.stream2, cmd, this.cset);
+                rsp = this.StreamWriteAndRead(this.sslStream, cmd, this.cset);
             }
 
             // Anything not starting with an untagged "*" or "TAGN OK", such as NO or BAD, becomes
@@ -695,23 +695,23 @@ namespace Utilities.Mail.Receive
         /// </summary>
         public string GetText()
         {
-            int pos = 0;
+            int bits = 0;
             if (this.IsTarget)
             {
-                pos += 2;
+                bits += 2;
             }
 
             if (this.HasChildren)
             {
-                pos += 4;
+                bits += 4;
             }
 
             if (this.IsSpecial)
             {
-                pos += 8;
+                bits += 8;
             }
 
-            return this.Name + "(" + (this.Date.Equals(DateTime.MinValue) ? "-" : this.Date.ToString("yyMMdd")) + ")" + "<" + pos + ">";
+            return this.Name + "(" + (this.Date.Equals(DateTime.MinValue) ? "-" : this.Date.ToString("yyMMdd")) + ")" + "<" + bits + ">";
         }
 
         #endregion
@@ -775,10 +775,10 @@ namespace Utilities.Mail.Receive
             CultureInfo info = new CultureInfo("ja-JP");
             DateTimeStyles style = DateTimeStyles.None;
             DateTime.TryParseExact(a[1], "yyMMdd", info, style, out mailbox.Date);
-            int c = Convert.ToInt32(a[2]);
-            mailbox.IsTarget = (c & 2) != 0;
-            mailbox.HasChildren = (c & 4) != 0;
-            mailbox.IsSpecial = (c & 8) != 0;
+            int bits = Convert.ToInt32(a[2]);
+            mailbox.IsTarget = (bits & 2) != 0;
+            mailbox.HasChildren = (bits & 4) != 0;
+            mailbox.IsSpecial = (bits & 8) != 0;
             return mailbox;
         }
 

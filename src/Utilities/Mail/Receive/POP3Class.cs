@@ -37,8 +37,8 @@ namespace Utilities.Mail.Receive
             }
         }
 
-        private NetworkStream stream1 = null;
-        private System.Net.Security.SslStream stream2 = null;
+        private NetworkStream stream = null;
+        private System.Net.Security.SslStream sslStream = null;
         string cset = "ISO-2022-JP";
         TcpClient client = new TcpClient();
 
@@ -394,14 +394,14 @@ namespace Utilities.Mail.Receive
 
             if (!Profile.SSL)
             {
-                stream1 = client.GetStream();
-                stream2 = null;
+                stream = client.GetStream();
+                sslStream = null;
             }
             else
             {
-                stream1 = null;
-                stream2 = new System.Net.Security.SslStream(client.GetStream());
-                stream2.AuthenticateAsClient(Profile.Server);
+                stream = null;
+                sslStream = new System.Net.Security.SslStream(client.GetStream());
+                sslStream.AuthenticateAsClient(Profile.Server);
             }
 
             // Reads the server greeting; GetResponse throws if it does not start with "+".
@@ -472,7 +472,7 @@ namespace Utilities.Mail.Receive
         {
             if (!string.IsNullOrEmpty(cmd)) cmd += "\r\n";
 
-            string res = (!Profile.SSL) ? StreamWriteAndRead(stream1, cmd, cset) : StreamWriteAndRead(stream2, cmd, cset);
+            string res = (!Profile.SSL) ? StreamWriteAndRead(stream, cmd, cset) : StreamWriteAndRead(sslStream, cmd, cset);
             // Every reply not starting with "+" (for example -ERR) is thrown, with the reply text
             // as the message.
             if (!res.StartsWith("+")) throw new Exception(res);
@@ -491,7 +491,7 @@ namespace Utilities.Mail.Receive
 
             // These commands get multi-line replies that end with "\r\n.\r\n". Other commands end
             // at the first CRLF.
-            bool RetrFlag = (req.ToUpper().StartsWith("RETR") || req.ToUpper().StartsWith("TOP") || req.ToUpper().StartsWith("UIDL\r\n"));
+            bool multiLine = (req.ToUpper().StartsWith("RETR") || req.ToUpper().StartsWith("TOP") || req.ToUpper().StartsWith("UIDL\r\n"));
             string str = "";
             byte[] all = new byte[0];
 
@@ -514,8 +514,8 @@ namespace Utilities.Mail.Receive
                 // terminator arrives in a later packet keeps reading. An error reply to a
                 // multi-line command is one line.
                 if (!stm.DataAvailable) //  全て読み込んだかを判定
-                    if ((RetrFlag && str.StartsWith("+") || str.EndsWith("\r\n")) &&
-                        (!RetrFlag || !str.StartsWith("+") || str.EndsWith("\r\n.\r\n")))
+                    if ((multiLine && str.StartsWith("+") || str.EndsWith("\r\n")) &&
+                        (!multiLine || !str.StartsWith("+") || str.EndsWith("\r\n.\r\n")))
                         break;
             } while (!WorkerCancellationPending);
 
@@ -532,7 +532,7 @@ namespace Utilities.Mail.Receive
                 stm.Flush();
             }
 
-            bool RetrFlag = (req.ToUpper().StartsWith("RETR") || req.ToUpper().StartsWith("TOP") || req.ToUpper().StartsWith("UIDL\r\n"));
+            bool multiLine = (req.ToUpper().StartsWith("RETR") || req.ToUpper().StartsWith("TOP") || req.ToUpper().StartsWith("UIDL\r\n"));
             string str = "";
             byte[] all = new byte[0];
 
@@ -550,8 +550,8 @@ namespace Utilities.Mail.Receive
                 else throw new Exception("Read Error.");
 
                 // SslStream has no DataAvailable, so the end check is tried after each read.
-                if ((RetrFlag && str.StartsWith("+") || str.EndsWith("\r\n")) &&
-                    (!RetrFlag || !str.StartsWith("+") || str.EndsWith("\r\n.\r\n")))
+                if ((multiLine && str.StartsWith("+") || str.EndsWith("\r\n")) &&
+                    (!multiLine || !str.StartsWith("+") || str.EndsWith("\r\n.\r\n")))
                     break;
             } while (!WorkerCancellationPending);
 
