@@ -72,8 +72,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 				return -1;
 
 			RecordClass rec = (RecordClass)obj;
-			int ret = 0;
-			if (ret == 0) ret = DateTime2.CompareTo(rec.DateTime2);
+			int ret = DateTime2.CompareTo(rec.DateTime2);
 			// Type indexes orders directly, so a Type outside 0..3 throws here. With orders
 			// {0,1,3,2}, type 3 sorts before type 2 on the same DateTime2.
 			if (ret == 0) ret = orders[Type] - orders[rec.Type];
@@ -175,11 +174,9 @@ namespace Vectorダウンロード数グラフ化アプリ
 		{
 			try
 			{
-				string line0 = @"# このファイルは「Vectorダウンロード数グラフ化アプリ」によって作成されました。受信したメールの解析結果が記載されています。編集・削除しないでください。";
-				string line1 = @"#";
 				List<string> texts = new List<string>();
-				texts.Add(line0);
-				texts.Add(line1);
+				texts.Add(@"# このファイルは「Vectorダウンロード数グラフ化アプリ」によって作成されました。受信したメールの解析結果が記載されています。編集・削除しないでください。");
+				texts.Add(@"#");
 				// The blank line keeps the header at three lines; readers start at index 2, so the
 				// blank line is the one skipped as empty.
 				texts.Add(string.Empty);

@@ -23,7 +23,7 @@ namespace Vectorダウンロード数グラフ化アプリ
         /// Download per day. With zero days the whole count is returned so the rate is never a
         /// division by zero.
         /// </summary>
-        public double Rate => Days != 0 ? (double)Download / (double)Days : Download;
+        public double Rate => Days != 0 ? (double)Download / Days : Download;
 
         public System.Collections.ArrayList RecordListB = new System.Collections.ArrayList();
 
@@ -130,9 +130,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 
         public override string GetTextLine(bool detail)
         {
-            string text = string.Empty;
-
-            text = string.Format("{0}\t{1}", this.ID, this.User);
+            string text = string.Format("{0}\t{1}", this.ID, this.User);
 
             text += System.Environment.NewLine;
 
@@ -141,9 +139,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 
         public override string GetHeaderText(bool detail)
         {
-            string text = string.Empty;
-
-            text = "ID\tUser";
+            string text = "ID\tUser";
 
             text += System.Environment.NewLine;
 
@@ -183,7 +179,7 @@ namespace Vectorダウンロード数グラフ化アプリ
             }
         }
 
-        public double Rate => Days != 0 ? (double)Download / (double)Days : Download;
+        public double Rate => Days != 0 ? (double)Download / Days : Download;
 
         public string GetToolTipText()
         {
@@ -191,14 +187,12 @@ namespace Vectorダウンロード数グラフ化アプリ
 
             RecordD r = (RecordD)SortedList[0];
 
-            System.DateTime startDate = ((RecordD)SortedList[0]).DateTime2;
+            System.DateTime startDate = r.DateTime2;
             System.DateTime endDate = ((RecordD)SortedList[SortedList.Count - 1]).DateTime2;
 
             System.TimeSpan ts = endDate - startDate;
 
-            string text = string.Empty;
-
-            text = string.Format("<登録ソフト番号:{0}>\r\n", r.ID2);
+            string text = string.Format("<登録ソフト番号:{0}>\r\n", r.ID2);
             text += string.Format("・{0}\r\n", r.Title);
             text += string.Format("・{0} [{1}]\r\n", r.FileName, r.FlagText);
             text += string.Format("・{0}\r\n", r.Outline);
@@ -382,7 +376,7 @@ namespace Vectorダウンロード数グラフ化アプリ
                 System.TimeSpan ts = rd.DateTime2 - pd2;
 
                 // Same day rule as Rate1: a gap under one whole day leaves the plain increase.
-                if (ts.Days > 0) rd.Rate2 = rd.Rate2 /= ts.Days;
+                if (ts.Days > 0) rd.Rate2 /= ts.Days;
 
                 pd2 = rd.DateTime2;
                 pr2 = dl2;
@@ -477,7 +471,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 
                 System.TimeSpan ts = rd.DateTime2 - prev_date2;
 
-                if (ts.Days > 0) rd.Rate2 = rd.Rate2 /= ts.Days;
+                if (ts.Days > 0) rd.Rate2 /= ts.Days;
 
                 prev_date2 = rd.DateTime2;
                 prev_rate2 = subt;
@@ -585,9 +579,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 
         public override string GetTextLine(bool detail)
         {
-            string text = string.Empty;
-
-            text = string.Format("{0}\t{1}", this.ID2, this.Title);
+            string text = string.Format("{0}\t{1}", this.ID2, this.Title);
 
             text += System.Environment.NewLine;
 
@@ -596,9 +588,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 
         public override string GetHeaderText(bool detail)
         {
-            string text = string.Empty;
-
-            text = "ID\tTitle";
+            string text = "ID\tTitle";
 
             text += System.Environment.NewLine;
 
@@ -631,7 +621,7 @@ namespace Vectorダウンロード数グラフ化アプリ
             }
         }
 
-        public double Rate => Days != 0 ? (double)Download / (double)Days : Download;
+        public double Rate => Days != 0 ? (double)Download / Days : Download;
 
         public string GetToolTipText()
         {
@@ -639,9 +629,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 
             RecordD r = (RecordD)RecordListD[0];
 
-            string text = string.Empty;
-
-            text = string.Format("<ライブラリ作品番号:{0}>\r\n", r.ID1);
+            string text = string.Format("<ライブラリ作品番号:{0}>\r\n", r.ID1);
             text += string.Format("・{0}\r\n", r.Title);
             text += string.Format("・{0} [{1}]\r\n", r.FileName, r.FlagText);
             text += string.Format("・{0}\r\n", r.Outline);
@@ -778,9 +766,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 
         public override string GetTextLine(bool detail)
         {
-            string text = string.Empty;
-
-            text = string.Format("{0}\t{1}", this.Group, this.ID);
+            string text = string.Format("{0}\t{1}", this.Group, this.ID);
             text += string.Format("\t{0}", this.Title);
             text += string.Format("\t{0}", this.RecordS == null ? "-" : this.RecordS.DateTime2.ToString("d"));
             text += string.Format("\t{0}", this.RecordE == null ? "-" : this.RecordE.DateTime2.ToString("d"));
@@ -793,9 +779,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 
         public override string GetHeaderText(bool detail)
         {
-            string text = string.Empty;
-
-            text = "Group\tID\tTitle\tStart\tEnd\tDownload";
+            string text = "Group\tID\tTitle\tStart\tEnd\tDownload";
 
             text += System.Environment.NewLine;
 
@@ -863,15 +847,11 @@ namespace Vectorダウンロード数グラフ化アプリ
 
         public string GetToolTipText()
         {
-            RecordD r = this;
-
-            string text = string.Empty;
-
-            text = string.Format("<ライブラリ作品番号:{0}>\r\n", r.ID1);
-            text += string.Format("・{0}\r\n", r.Title);
-            text += string.Format("・{0} [{1}]\r\n", r.FileName, r.FlagText);
-            text += string.Format("・{0}\r\n", r.Outline);
-            text += string.Format("・{0}", r.DateTime2.ToString("yyyy/MM/dd (ddd)"));
+            string text = string.Format("<ライブラリ作品番号:{0}>\r\n", ID1);
+            text += string.Format("・{0}\r\n", Title);
+            text += string.Format("・{0} [{1}]\r\n", FileName, FlagText);
+            text += string.Format("・{0}\r\n", Outline);
+            text += string.Format("・{0}", DateTime2.ToString("yyyy/MM/dd (ddd)"));
 
             return text;
         }
@@ -916,15 +896,11 @@ namespace Vectorダウンロード数グラフ化アプリ
 
             RecordD r = (RecordD)obj;
 
-            int compare = 0;
+            int compare = this.DateTime2.CompareTo(r.DateTime2);
 
             if (compare == 0)
             {
-                compare = this.DateTime2.CompareTo(r.DateTime2);
-            }
-            if (compare == 0)
-            {
-                compare = (RecordClass.orders[this.Type]) - (RecordClass.orders[r.Type]);
+                compare = RecordClass.orders[this.Type] - RecordClass.orders[r.Type];
             }
             if (compare == 0)
             {
@@ -976,11 +952,11 @@ namespace Vectorダウンロード数グラフ化アプリ
 
             if (!detail)
             {
-                text = string.Format("Group\tID\tDate\tType\tTitle\tDownload\tSubtotal\tTotal\tRate");
+                text = "Group\tID\tDate\tType\tTitle\tDownload\tSubtotal\tTotal\tRate";
             }
             else
             {
-                text = string.Format("UserID\tUser\tGroup\tID\tDate\tType\tTitle\tFile\tFlag\tDownload\tSubtotal\tTotal\tRate\tOutline\tURL");
+                text = "UserID\tUser\tGroup\tID\tDate\tType\tTitle\tFile\tFlag\tDownload\tSubtotal\tTotal\tRate\tOutline\tURL";
             }
 
             text += System.Environment.NewLine;
@@ -1011,7 +987,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 
                 if (compare == 0) compare = x.DateTime2.CompareTo(y.DateTime2);
 
-                if (compare == 0) compare = (RecordClass.orders[x.Type]) - (RecordClass.orders[y.Type]);
+                if (compare == 0) compare = RecordClass.orders[x.Type] - RecordClass.orders[y.Type];
 
                 if (compare == 0) compare = x.ID1.CompareTo(y.ID1);
 
@@ -1069,9 +1045,8 @@ namespace Vectorダウンロード数グラフ化アプリ
                     System.Windows.Forms.Application.SetUnhandledExceptionMode(System.Windows.Forms.UnhandledExceptionMode.ThrowException);
                     System.AppDomain.CurrentDomain.UnhandledException += new System.UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
 
-                    MainForm mainform = new MainForm();
-                    form = mainform;
-                    System.Windows.Forms.Application.Run(mainform);
+                    form = new MainForm();
+                    System.Windows.Forms.Application.Run(form);
                 }
                 else
                 {

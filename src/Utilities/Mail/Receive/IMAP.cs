@@ -579,7 +579,6 @@ namespace Utilities.Mail.Receive
                 stm.Flush();
             }
 
-            this.regex = new Regex(@".*\r\nTAGN\sOK\s.+\r$");
             string rsp = "";
             byte[] resbyte = new byte[0];
             byte[] all = new byte[0];
@@ -753,7 +752,7 @@ namespace Utilities.Mail.Receive
             // the name.
             string[] array = text.Split(new[] { "(", ")", "\"" }, StringSplitOptions.RemoveEmptyEntries);
             mailbox.IsTarget = false;
-            mailbox.HasChildren = array[1].IndexOf("HasChildren") == -1 ? false : true;
+            mailbox.HasChildren = array[1].IndexOf("HasChildren") != -1;
             // More than one flag marks the mailbox as special.
             mailbox.IsSpecial = array[1].Split().Length > 1;
             string s = array[array.Length - 1].Trim(' ', '\r', '\n');

@@ -497,8 +497,7 @@ namespace Utilities.Mail.Receive
 
             do
             {
-                byte[] buf = new byte[0];
-                Array.Resize<byte>(ref buf, 1024 * 1024);
+                byte[] buf = new byte[1024 * 1024];
                 // Each read takes at most 1 MB; the bytes read so far are decoded together, so a
                 // shifted Japanese section split across reads decodes whole.
                 int bufSize = stm.Read(buf, 0, buf.Length);
@@ -538,8 +537,7 @@ namespace Utilities.Mail.Receive
 
             do
             {
-                byte[] buf = new byte[0];
-                Array.Resize<byte>(ref buf, 1024 * 1024);
+                byte[] buf = new byte[1024 * 1024];
                 int bufSize = stm.Read(buf, 0, buf.Length);
                 if (bufSize > 0)
                 {
