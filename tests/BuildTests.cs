@@ -11,7 +11,7 @@ using Xunit;
 namespace Vectorダウンロード数グラフ化アプリ.Tests
 {
 	/// <summary>
-	/// issue 2: 足りなかった型を、それを使うコードから確かめる
+	/// グループ、暗号化、メールボックス名、QuotedPrintable、フィルタ、設定、ウィンドウの保存を、それを使うコードから確かめる
 	/// </summary>
 	public class BuildTests
 	{

@@ -8,7 +8,7 @@ using Xunit;
 namespace Vectorダウンロード数グラフ化アプリ.Tests
 {
 	/// <summary>
-	/// issue 4: グラフの系列、表示の切り替え、マウスの位置の点
+	/// グラフの系列、表示の切り替え、マウスの位置の点
 	/// </summary>
 	public class GraphTests : IDisposable
 	{

@@ -8,7 +8,7 @@ using Xunit;
 namespace Vectorダウンロード数グラフ化アプリ.Tests
 {
 	/// <summary>
-	/// issue 6: メール設定フォーム
+	/// メール設定フォーム
 	/// </summary>
 	public class ProfileTests
 	{

@@ -13,7 +13,7 @@ using Xunit;
 namespace Vectorダウンロード数グラフ化アプリ.Tests
 {
 	/// <summary>
-	/// issue 5: run.sh が起動した Dovecot から「更新」でメールを受信する
+	/// run.sh が起動した Dovecot から「更新」でメールを受信する
 	/// </summary>
 	public class ReceiveTests
 	{

@@ -10,7 +10,7 @@ using Xunit;
 namespace Vectorダウンロード数グラフ化アプリ.Tests
 {
 	/// <summary>
-	/// issue 3: 起動時の読み込み、解析、グループの編集、analysis.txt
+	/// 起動時の読み込み、解析、グループの編集、analysis.txt
 	/// </summary>
 	public class ViewTests
 	{
