@@ -75,17 +75,17 @@ namespace Vectorダウンロード数グラフ化アプリ.Tests
 				"* LIST (\\HasNoChildren \\Sent) \".\" \"R&-D &MKIwpA-\"\r\n" +
 				"* LIST (\\HasNoChildren) \".\" \"INBOX\"\r\n" +
 				"TAGN OK List completed (0.001 + 0.000 secs).\r\n";
-			ArrayList boxes = MailBox.GetMailBoxes1(reply);
+			ArrayList boxes = MailBox.GetMailBoxesFromList(reply);
 			MailBox box1 = (MailBox)boxes[0], box2 = (MailBox)boxes[1];
 			Assert.Equal("日本語", box1.Name);
-			Assert.Equal("&ZeVnLIqe-", box1._Name);
+			Assert.Equal("&ZeVnLIqe-", box1.EncodedName);
 			Assert.Equal("R&D アイ", box2.Name);
 			Assert.True(box2.IsSpecial);
 
 			box2.IsTarget = true;
-			MailBox read = (MailBox)MailBox.GetMailBoxes2(MailBox.GetTexts(boxes))[0];
+			MailBox read = (MailBox)MailBox.GetMailBoxesFromText(MailBox.GetTexts(boxes))[0];
 			Assert.Equal("R&D アイ", read.Name);
-			Assert.Equal("R&-D &MKIwpA-", read._Name);
+			Assert.Equal("R&-D &MKIwpA-", read.EncodedName);
 		}
 
 		internal static MailClass Mail(string from, string subject)

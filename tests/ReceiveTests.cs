@@ -109,7 +109,7 @@ namespace Vectorダウンロード数グラフ化アプリ.Tests
 			string[] lines = Enumerable.Range(0, 1400).Select(i => i.ToString("D4") + new string('漢', 400)).ToArray();
 			PutMail("acct/.Archive", site, "長い本文", "Thu, 3 Dec 2026 10:00:00 +0900", string.Join("\n", lines) + "\n");
 			ProfileClass account = Account("IMAP", "acct");
-			account.MailBoxes = MailBox.GetMailBoxes2("Archive(-)<2>;");
+			account.MailBoxes = MailBox.GetMailBoxesFromText("Archive(-)<2>;");
 
 			ReceiveMail rm = ReceiveMail.GetMailClass(account);
 			DoWorkEventArgs e = new DoWorkEventArgs(null);

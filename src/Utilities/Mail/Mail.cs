@@ -402,7 +402,7 @@ namespace Utilities.Mail
             bool.TryParse(this.GetText(array[3]), out this.SSL);
             this.User = this.GetText(array[4]);
             this.Password = CipherClass.DecryptString(this.GetText(array[5]));
-            this.MailBoxes = MailBox.GetMailBoxes2(this.GetText(array[6]));
+            this.MailBoxes = MailBox.GetMailBoxesFromText(this.GetText(array[6]));
             int.TryParse(this.GetText(array[7]), out this.Timeout);
             // A missing or zero timeout falls back to 30 seconds, since Connect multiplies it into
             // socket timeouts.

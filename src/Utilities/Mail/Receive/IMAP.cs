@@ -146,9 +146,9 @@ namespace Utilities.Mail.Receive
                             {
                                 msg = string.Format("「{0}」を選択中…", mailbox);
                                 worker.ReportProgress(-1, msg);
-                                // Mailbox names go out quoted and in modified UTF-7 (_Name), not
-                                // as the display Name.
-                                string cmd = string.Format("SELECT {0}", Quote(mailbox._Name));
+                                // Mailbox names go out quoted and in modified UTF-7 (EncodedName),
+                                // not as the display Name.
+                                string cmd = string.Format("SELECT {0}", Quote(mailbox.EncodedName));
                                 string rsp = this.GetResponse(cmd);
                                 if (worker.CancellationPending)
                                 {
@@ -410,7 +410,7 @@ namespace Utilities.Mail.Receive
                         worker.ReportProgress(-1, msg);
                         string cmd = "LIST \"\" \"*\"";
                         string rsp = this.GetResponse(cmd);
-                        e.Result = MailBox.GetMailBoxes1(rsp);
+                        e.Result = MailBox.GetMailBoxesFromList(rsp);
                     }
                 }
             }
@@ -606,15 +606,15 @@ namespace Utilities.Mail.Receive
     }
 
     /// <summary>
-    /// An IMAP mailbox. Name is the display form and _Name is the modified UTF-7 form sent to the
-    /// server.
+    /// An IMAP mailbox. Name is the display form and EncodedName is the modified UTF-7 form sent to
+    /// the server.
     /// </summary>
     public class MailBox
     {
         #region Fields
 
         public string Name;
-        public string _Name;
+        public string EncodedName;
 
         public bool HasChildren;
 
@@ -629,7 +629,7 @@ namespace Utilities.Mail.Receive
 
         public MailBox()
         {
-            this.Name = this._Name = "Inbox";
+            this.Name = this.EncodedName = "Inbox";
             this.IsTarget = true;
             this.HasChildren = this.IsSpecial = false;
         }
@@ -732,20 +732,20 @@ namespace Utilities.Mail.Receive
             return text;
         }
 
-        public static ArrayList GetMailBoxes1(string text)
+        public static ArrayList GetMailBoxesFromList(string text)
         {
             string[] array = text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
             ArrayList list = new ArrayList();
             // Skips the last line, the tagged OK.
             for (int i = 0; i < array.Length - 1; i++)
             {
-                list.Add(GetMailBox1(array[i]));
+                list.Add(GetMailBoxFromList(array[i]));
             }
 
             return list;
         }
 
-        public static MailBox GetMailBox1(string text)
+        public static MailBox GetMailBoxFromList(string text)
         {
             MailBox mailbox = new MailBox();
             // In '* LIST (\HasChildren) "/" "INBOX"', part 1 is the flag list and the last part is
@@ -757,7 +757,7 @@ namespace Utilities.Mail.Receive
             mailbox.IsSpecial = array[1].Split().Length > 1;
             string s = array[array.Length - 1].Trim(' ', '\r', '\n');
             mailbox.Name = ModifiedUTF7.FromModifiedUTF7String(s);
-            mailbox._Name = s;
+            mailbox.EncodedName = s;
             return mailbox;
         }
 
@@ -765,12 +765,12 @@ namespace Utilities.Mail.Receive
         /// Reverses GetText(): "Name(yyMMdd)&lt;bits&gt;", or "-" for a mailbox never searched,
         /// which fails to parse and leaves MinValue. A name holding brackets would split wrongly.
         /// </summary>
-        public static MailBox GetMailBox2(string text)
+        public static MailBox GetMailBoxFromText(string text)
         {
             MailBox mailbox = new MailBox();
             string[] a = text.Split(new[] { '(', ')', '<', '>' }, StringSplitOptions.RemoveEmptyEntries);
             mailbox.Name = a[0];
-            mailbox._Name = ModifiedUTF7.ToModifiedUTF7String(a[0]);
+            mailbox.EncodedName = ModifiedUTF7.ToModifiedUTF7String(a[0]);
             CultureInfo info = new CultureInfo("ja-JP");
             DateTimeStyles style = DateTimeStyles.None;
             DateTime.TryParseExact(a[1], "yyMMdd", info, style, out mailbox.Date);
@@ -781,13 +781,13 @@ namespace Utilities.Mail.Receive
             return mailbox;
         }
 
-        public static ArrayList GetMailBoxes2(string text)
+        public static ArrayList GetMailBoxesFromText(string text)
         {
             string[] array = text.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
             ArrayList list = new ArrayList();
             for (int i = 0; i < array.Length; i++)
             {
-                list.Add(GetMailBox2(array[i]));
+                list.Add(GetMailBoxFromText(array[i]));
             }
 
             return list;

@@ -108,14 +108,14 @@ namespace Utilities.Mail.Receive
         {
             if (IsExtended != -1)
             {
-                MainWorker_DoWork1(sender, e);
+                MainWorker_DoWorkWithTop(sender, e);
                 if (!e.Cancel)
                     IsExtended = (e.Result == null) ? -1 : 1;
             }
 
             if (IsExtended == -1 && !e.Cancel)
             {
-                MainWorker_DoWork2(sender, e);
+                MainWorker_DoWorkWithRetr(sender, e);
             }
         }
 
@@ -123,7 +123,7 @@ namespace Utilities.Mail.Receive
         /// TOP-based pass: fetches headers only with "TOP n 0" and issues RETR only for mail the
         /// filter keeps, which saves downloading bodies of rejected mail.
         /// </summary>
-        private void MainWorker_DoWork1(object sender, System.ComponentModel.DoWorkEventArgs e)
+        private void MainWorker_DoWorkWithTop(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
             System.ComponentModel.BackgroundWorker worker = (System.ComponentModel.BackgroundWorker)sender;
             WorkerDelegate func = (WorkerDelegate)e.Argument;
@@ -257,7 +257,7 @@ namespace Utilities.Mail.Receive
         /// RETR-only pass for servers without TOP: every unseen mail is downloaded in full before
         /// filtering.
         /// </summary>
-        private void MainWorker_DoWork2(object sender, System.ComponentModel.DoWorkEventArgs e)
+        private void MainWorker_DoWorkWithRetr(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
             System.ComponentModel.BackgroundWorker worker = (System.ComponentModel.BackgroundWorker)sender;
             WorkerDelegate func = (WorkerDelegate)e.Argument;
