@@ -356,20 +356,20 @@ namespace Utilities.Mail.Receive
         /// </summary>
         public string GetUID(string text)
         {
-            string[] temp = text.Split(new string[] { "(UID ", ")" }, StringSplitOptions.RemoveEmptyEntries);
-            string uid = temp[1];
+            string[] parts = text.Split(new string[] { "(UID ", ")" }, StringSplitOptions.RemoveEmptyEntries);
+            string uid = parts[1];
             return uid;
         }
 
         public ArrayList GetUIDL(string text)
         {
             ArrayList list = new ArrayList();
-            string[] temp = text.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = text.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
             // The last line is the tagged status, so it is skipped.
-            for (int i = 0; i < temp.Length - 1; i++)
+            for (int i = 0; i < lines.Length - 1; i++)
             {
-                string[] temp2 = temp[i].Split(new string[] { "(UID ", ")" }, StringSplitOptions.RemoveEmptyEntries);
-                string uid = temp2[temp2.Length - 1];
+                string[] parts = lines[i].Split(new string[] { "(UID ", ")" }, StringSplitOptions.RemoveEmptyEntries);
+                string uid = parts[parts.Length - 1];
                 list.Add(uid);
             }
 
@@ -755,9 +755,9 @@ namespace Utilities.Mail.Receive
             mailbox.HasChildren = array[1].IndexOf("HasChildren") != -1;
             // More than one flag marks the mailbox as special.
             mailbox.IsSpecial = array[1].Split().Length > 1;
-            string s = array[array.Length - 1].Trim(' ', '\r', '\n');
-            mailbox.Name = ModifiedUTF7.FromModifiedUTF7String(s);
-            mailbox.EncodedName = s;
+            string name = array[array.Length - 1].Trim(' ', '\r', '\n');
+            mailbox.Name = ModifiedUTF7.FromModifiedUTF7String(name);
+            mailbox.EncodedName = name;
             return mailbox;
         }
 
@@ -768,13 +768,13 @@ namespace Utilities.Mail.Receive
         public static MailBox GetMailBoxFromText(string text)
         {
             MailBox mailbox = new MailBox();
-            string[] a = text.Split(new[] { '(', ')', '<', '>' }, StringSplitOptions.RemoveEmptyEntries);
-            mailbox.Name = a[0];
-            mailbox.EncodedName = ModifiedUTF7.ToModifiedUTF7String(a[0]);
+            string[] parts = text.Split(new[] { '(', ')', '<', '>' }, StringSplitOptions.RemoveEmptyEntries);
+            mailbox.Name = parts[0];
+            mailbox.EncodedName = ModifiedUTF7.ToModifiedUTF7String(parts[0]);
             CultureInfo info = new CultureInfo("ja-JP");
             DateTimeStyles style = DateTimeStyles.None;
-            DateTime.TryParseExact(a[1], "yyMMdd", info, style, out mailbox.Date);
-            int bits = Convert.ToInt32(a[2]);
+            DateTime.TryParseExact(parts[1], "yyMMdd", info, style, out mailbox.Date);
+            int bits = Convert.ToInt32(parts[2]);
             mailbox.IsTarget = (bits & 2) != 0;
             mailbox.HasChildren = (bits & 4) != 0;
             mailbox.IsSpecial = (bits & 8) != 0;

@@ -166,8 +166,8 @@ namespace Utilities.Mail.Receive
                 {
                     status = string.Format("「Inbox」を検索中… {0:#,0}/{1:#,0}", i + 1, UIDLs.Count);
                     // Percent done, for example item 15 of 60 gives 15*100/60 = 25.
-                    int wp = (i + 1) * 100 / UIDLs.Count;
-                    worker.ReportProgress(wp, status);
+                    int percent = (i + 1) * 100 / UIDLs.Count;
+                    worker.ReportProgress(percent, status);
 
                     string UIDL = UIDLs[i].ToString();  //  UIDLはID番号
                     if (!Profile.UIDL.Contains(UIDL) && !Profile.Excludes.Contains(UIDL))
@@ -290,8 +290,8 @@ namespace Utilities.Mail.Receive
                 for (int i = 0; i < UIDLs.Count; i++)
                 {
                     status = string.Format("「Inbox」を検索中… {0:#,0}/{1:#,0}", i + 1, UIDLs.Count);
-                    int wp = (i + 1) * 100 / UIDLs.Count;
-                    worker.ReportProgress(wp, status);
+                    int percent = (i + 1) * 100 / UIDLs.Count;
+                    worker.ReportProgress(percent, status);
 
                     string UIDL = UIDLs[i].ToString();  //  UIDLはID番号
                     if (!Profile.UIDL.Contains(UIDL) && !Profile.Excludes.Contains(UIDL))
