@@ -357,29 +357,29 @@ namespace Vectorダウンロード数グラフ化アプリ
             // downloads across every group; Download and Days read the ends of this list.
             SortedList.Sort();
 
-            int dl2 = 0;
-            double pr2 = 0;
-            System.DateTime pd2 = System.DateTime.MaxValue;
+            int subtotal2 = 0;
+            double prev_rate2 = 0;
+            System.DateTime prev_date2 = System.DateTime.MaxValue;
 
             foreach (RecordD rd in SortedList)
             {
                 // Total2 still holds this record's own delta here; adding the running sum turns it
                 // into the overall total up to this record.
-                int total = rd.Total2 + dl2;
+                int total = rd.Total2 + subtotal2;
 
                 rd.Total2 = total;
 
-                dl2 = total;
+                subtotal2 = total;
 
-                rd.Rate2 = dl2 - pr2;
+                rd.Rate2 = subtotal2 - prev_rate2;
 
-                System.TimeSpan ts = rd.DateTime2 - pd2;
+                System.TimeSpan ts = rd.DateTime2 - prev_date2;
 
                 // Same day rule as Rate1: a gap under one whole day leaves the plain increase.
                 if (ts.Days > 0) rd.Rate2 /= ts.Days;
 
-                pd2 = rd.DateTime2;
-                pr2 = dl2;
+                prev_date2 = rd.DateTime2;
+                prev_rate2 = subtotal2;
             }
         }
 
@@ -455,26 +455,26 @@ namespace Vectorダウンロード数グラフ化アプリ
 
             SortedList.Sort();
 
-            int subt = 0;
+            int subtotal2 = 0;
             double prev_rate2 = 0;
             System.DateTime prev_date2 = System.DateTime.MaxValue;
 
             foreach (RecordD rd in SortedList)
             {
-                int total = rd.Total2 + subt;
+                int total = rd.Total2 + subtotal2;
 
                 rd.Total2 = total;
 
-                subt = total;
+                subtotal2 = total;
 
-                rd.Rate2 = subt - prev_rate2;
+                rd.Rate2 = subtotal2 - prev_rate2;
 
                 System.TimeSpan ts = rd.DateTime2 - prev_date2;
 
                 if (ts.Days > 0) rd.Rate2 /= ts.Days;
 
                 prev_date2 = rd.DateTime2;
-                prev_rate2 = subt;
+                prev_rate2 = subtotal2;
             }
         }
 
