@@ -36,32 +36,21 @@ namespace Utilities.GraphForm
     }
 
     /// <summary>
-    /// グラフの一点：日時、値、マウスを乗せた時に表示する文字列
+    /// グラフの一点にマウスを乗せた時に表示する文字列（点の位置と値は系列の GetDateTime と GetValue）
     /// </summary>
     public class PlotClass
     {
-        public DateTime Date = DateTime.MinValue;
-        public int Value;
         public string Text = string.Empty;
 
         public PlotClass() { }
 
         public PlotClass(RankingClass item)
         {
-            Date = item.Date;
-            Value = item.Value;
             Text = string.Format("{0:#,0}/{1:#,0}", item.Rank, item.Total);
         }
 
         public PlotClass(Vectorダウンロード数グラフ化アプリ.RecordD item, int type)
         {
-            Date = item.DateTime2;
-            switch (type)
-            {
-                case 2: Value = item.Total2; break;
-                case 3: Value = item.Total1; break;
-                case 4: Value = item.Download; break;
-            }
             Text = item.GetToolTipText();
         }
     }

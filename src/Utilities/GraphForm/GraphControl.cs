@@ -89,9 +89,10 @@ namespace Utilities.GraphForm
 				list.Add(data);
 				for (int i = 0; i < data.DataList.Count; i++)
 				{
-					if (data.GetDateTime(i) < minDate) minDate = data.GetDateTime(i);
-					if (data.GetDateTime(i) > maxDate) maxDate = data.GetDateTime(i);
-					if (data.Type != 1 && data.GetValue(i) > maxValue) maxValue = data.GetValue(i);
+					DateTime date = data.GetDateTime(i);
+					if (date < minDate) minDate = date;
+					if (date > maxDate) maxDate = date;
+					if (data.Type != 1) maxValue = Math.Max(maxValue, data.GetValue(i));
 				}
 			}
 			if (maxValue == 0) maxValue = 1;
