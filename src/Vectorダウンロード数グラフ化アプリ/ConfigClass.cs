@@ -82,7 +82,7 @@ namespace Vectorダウンロード数グラフ化アプリ
 			{
 				Encoding enc = Encoding.GetEncoding("Shift-JIS");
 				string[] texts = ExFile.ReadAllLines(file, enc);
-				// 先頭の2行は "#" のヘッダ、3行目の空行は下の空チェックで飛ばす
+				// 先頭の2行は "#" のヘッダ、3行目の空行はどの形（Group、Graph）にも合わないので飛ばす
 				for (int i = 2; i < texts.Length; i++)
 				{
 					string[] ss = texts[i].Split('\t');
